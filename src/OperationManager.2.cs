@@ -823,13 +823,13 @@ namespace BelveNex.AMTA.Managers
                             // successful tasks have been written.
                             if (errorItems.Count > 0)
                             {
-                                base.HandleTaskServiceOperationResult(AMTA.Managers.R.TaskServiceOperationWindowTitleTaskExport, errorItems);
+                                HandleTaskServiceOperationResult(AMTA.Managers.R.TaskServiceOperationWindowTitleTaskExport, errorItems);
                             }
                         }
                         else
                         {
                             // When the overall result fails, no per-task results are processed.
-                            base.HandleTaskServiceOperationResult(AMTA.Managers.R.TaskServiceOperationWindowTitleTaskExport, exportResponse.Result);
+                            HandleTaskServiceOperationResult(AMTA.Managers.R.TaskServiceOperationWindowTitleTaskExport, exportResponse.Result);
                         }
                     }
                 }
@@ -884,12 +884,12 @@ namespace BelveNex.AMTA.Managers
                             }
                             else
                             {
-                                base.HandleTaskServiceOperationResult(AMTA.Managers.R.TaskServiceOperationWindowTitleTaskExport, perTaskResult.Result);
+                                HandleTaskServiceOperationResult(AMTA.Managers.R.TaskServiceOperationWindowTitleTaskExport, perTaskResult.Result);
                             }
                         }
                         else
                         {
-                            base.HandleTaskServiceOperationResult(AMTA.Managers.R.TaskServiceOperationWindowTitleTaskExport, exportResponse.Result);
+                            HandleTaskServiceOperationResult(AMTA.Managers.R.TaskServiceOperationWindowTitleTaskExport, exportResponse.Result);
                         }  
                     }
                 }

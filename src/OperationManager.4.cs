@@ -6,15 +6,10 @@ namespace BelveNex.AMTA.Managers
     using System.Windows.Controls;
     using Microsoft.Win32;
     using Constructs.v10;
-    using AMTA.Constructs;
-    using Dialogs;
-    using Base;
     using Communications.Client.AMTS;
-    using Communications.Common;
     using Managers.Dialog;
     using Messages.WCF.AMTS;
     using Utilities.v10;
-    using Utilities.v10.AML;
     using System.Collections.Generic;
     using System.Collections;
 

@@ -972,7 +972,7 @@ namespace BelveNex.AMTA.Managers
 
             if (!successfulWrite)
             {
-                bi.Invoke(string.Empty, AMTAResources.Managers.R.ErrorMessagePreferencesFileWriteErrorMessage, true);
+                RaiseShowOutputMessage(string.Empty, AMTAResources.Managers.R.ErrorMessagePreferencesFileWriteErrorMessage, true);
             }
         }
 
@@ -1086,7 +1086,7 @@ namespace BelveNex.AMTA.Managers
                 {
                     machineConn.Port = port;
                     SaveDesktopUserPreferencesInternal();
-                    bi.Invoke(host, string.Format(AMTAResources.Managers.R.MessagePortChangedStringFormat, port), false);
+                    RaiseShowOutputMessage(host, string.Format(AMTAResources.Managers.R.MessagePortChangedStringFormat, port), false);
                     break;
                 }
             }

@@ -7,15 +7,9 @@ using BelveNex.Constructs.v10;
 using BelveNex.Triggers.Stock;
 using System.ServiceModel;
 using BelveNex.Triggers;
-using BelveNex.Constructs.v10.Triggers;
-using BelveNex.Constructs.v10.Triggers.Collections;
-using BelveNex.Constructs.v10.Triggers.Options;
-using BelveNex.Triggers.Runtime;
 using BelveNex.Triggers.Stock.Runtime;
 using BelveNex.Utilities.v10;
 using BelveNex.Constructs.v10.Licensing;
-using BelveNex.AMTA.DataAdapters.SQL;
-using BelveNex.Constructs.v10.Collections;
 
 namespace BelveNex.AMTA.Managers
 {

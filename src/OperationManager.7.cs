@@ -7,7 +7,6 @@ using BelveNex.Constructs.v10;
 using BelveNex.Triggers.Stock.Runtime;
 using BelveNex.Resources.AMTA.Managers;
 using BelveNex.Utilities.v10;
-using BelveNex.Constructs.v10.Resources;
 using BelveNex.Communications.Client.AMTS;
 
 namespace BelveNex.AMTA.Managers
@@ -22,7 +21,7 @@ namespace BelveNex.AMTA.Managers
         /// </summary>
         protected void RaiseShowErrorMessages(string title, List<string> messages)
         {
-            if (bu != null) bu(title, messages);
+            if (ShowErrorMessages != null) ShowErrorMessages(title, messages);
         }
 
 
@@ -38,14 +37,14 @@ namespace BelveNex.AMTA.Managers
             {
                 SetAppCursorDelegate lcl_SetAppCursorDelegate;
                 SetAppCursorDelegate lcl_SetAppCursorDelegate2;
-                lcl_SetAppCursorDelegate = bv;
+                lcl_SetAppCursorDelegate = m_SetAppCursorHandler;
                 do
                 {
                     lcl_SetAppCursorDelegate2 = lcl_SetAppCursorDelegate;
                     SetAppCursorDelegate lcl_SetAppCursorDelegate3 = (SetAppCursorDelegate)System.Delegate.Combine((System.Delegate)lcl_SetAppCursorDelegate2, (System.Delegate)value);
                     // CompareExchange returns the value it found; if that differs from the
                     // snapshot, another thread changed it in between and the loop tries again.
-                    lcl_SetAppCursorDelegate = System.Threading.Interlocked.CompareExchange<SetAppCursorDelegate>(ref bv, lcl_SetAppCursorDelegate3, lcl_SetAppCursorDelegate2);
+                    lcl_SetAppCursorDelegate = System.Threading.Interlocked.CompareExchange<SetAppCursorDelegate>(ref m_SetAppCursorHandler, lcl_SetAppCursorDelegate3, lcl_SetAppCursorDelegate2);
                 }
                 while(lcl_SetAppCursorDelegate != lcl_SetAppCursorDelegate2);
             }
@@ -55,12 +54,12 @@ namespace BelveNex.AMTA.Managers
             {
                 SetAppCursorDelegate lcl_SetAppCursorDelegate;
                 SetAppCursorDelegate lcl_SetAppCursorDelegate2;
-                lcl_SetAppCursorDelegate = bv;
+                lcl_SetAppCursorDelegate = m_SetAppCursorHandler;
                 do
                 {
                     lcl_SetAppCursorDelegate2 = lcl_SetAppCursorDelegate;
                     SetAppCursorDelegate lcl_SetAppCursorDelegate3 = (SetAppCursorDelegate)System.Delegate.Remove((System.Delegate)lcl_SetAppCursorDelegate2, (System.Delegate)value);
-                    lcl_SetAppCursorDelegate = System.Threading.Interlocked.CompareExchange<SetAppCursorDelegate>(ref bv, lcl_SetAppCursorDelegate3, lcl_SetAppCursorDelegate2);
+                    lcl_SetAppCursorDelegate = System.Threading.Interlocked.CompareExchange<SetAppCursorDelegate>(ref m_SetAppCursorHandler, lcl_SetAppCursorDelegate3, lcl_SetAppCursorDelegate2);
                 }
                 while (lcl_SetAppCursorDelegate != lcl_SetAppCursorDelegate2);
             }
@@ -71,7 +70,7 @@ namespace BelveNex.AMTA.Managers
         /// </summary>
         protected void RaiseSetAppCursor(bool isBusyCursor)
         {
-            if (bv != null) bv(isBusyCursor);
+            if (m_SetAppCursorHandler != null) m_SetAppCursorHandler(isBusyCursor);
             
         }
 
@@ -85,12 +84,12 @@ namespace BelveNex.AMTA.Managers
             {
                 HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate;
                 HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate2;
-                lcl_HolidayFileReceivedDelegate = bw;
+                lcl_HolidayFileReceivedDelegate = m_HolidayFileReceivedHandler;
                 do
                 {
                     lcl_HolidayFileReceivedDelegate2 = lcl_HolidayFileReceivedDelegate;
                     HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate3 = (HolidayFileReceivedDelegate)System.Delegate.Combine((System.Delegate)lcl_HolidayFileReceivedDelegate2, (System.Delegate)value);
-                    lcl_HolidayFileReceivedDelegate = System.Threading.Interlocked.CompareExchange<HolidayFileReceivedDelegate>(ref bw, lcl_HolidayFileReceivedDelegate3, lcl_HolidayFileReceivedDelegate2);
+                    lcl_HolidayFileReceivedDelegate = System.Threading.Interlocked.CompareExchange<HolidayFileReceivedDelegate>(ref m_HolidayFileReceivedHandler, lcl_HolidayFileReceivedDelegate3, lcl_HolidayFileReceivedDelegate2);
                 }
                 while(lcl_HolidayFileReceivedDelegate != lcl_HolidayFileReceivedDelegate2);
             }
@@ -98,12 +97,12 @@ namespace BelveNex.AMTA.Managers
             {
                 HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate;
                 HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate2;
-                lcl_HolidayFileReceivedDelegate = bw;
+                lcl_HolidayFileReceivedDelegate = m_HolidayFileReceivedHandler;
                 do
                 {
                     lcl_HolidayFileReceivedDelegate2 = lcl_HolidayFileReceivedDelegate;
                     HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate3 = (HolidayFileReceivedDelegate)System.Delegate.Remove((System.Delegate)lcl_HolidayFileReceivedDelegate2, (System.Delegate)value);
-                    lcl_HolidayFileReceivedDelegate = System.Threading.Interlocked.CompareExchange<HolidayFileReceivedDelegate>(ref bw, lcl_HolidayFileReceivedDelegate3, lcl_HolidayFileReceivedDelegate2);
+                    lcl_HolidayFileReceivedDelegate = System.Threading.Interlocked.CompareExchange<HolidayFileReceivedDelegate>(ref m_HolidayFileReceivedHandler, lcl_HolidayFileReceivedDelegate3, lcl_HolidayFileReceivedDelegate2);
                 }
                 while (lcl_HolidayFileReceivedDelegate != lcl_HolidayFileReceivedDelegate2);
             }
@@ -114,7 +113,7 @@ namespace BelveNex.AMTA.Managers
         /// </summary>
         protected void RaiseHolidayFileReceived(string holidayFileContent)
         {
-            if (bw != null) bw(holidayFileContent);
+            if (m_HolidayFileReceivedHandler != null) m_HolidayFileReceivedHandler(holidayFileContent);
             
         }
 
@@ -128,12 +127,12 @@ namespace BelveNex.AMTA.Managers
             {
                 ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate;
                 ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate2;
-                lcl_ChangeExecutedTaskPropertiesDelegate = bx;
+                lcl_ChangeExecutedTaskPropertiesDelegate = m_ChangeExecutedTaskPropertiesHandler;
                 do
                 {
                     lcl_ChangeExecutedTaskPropertiesDelegate2 = lcl_ChangeExecutedTaskPropertiesDelegate;
                     ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate3 = (ChangeExecutedTaskPropertiesDelegate)System.Delegate.Combine((System.Delegate)lcl_ChangeExecutedTaskPropertiesDelegate2, (System.Delegate)value);
-                    lcl_ChangeExecutedTaskPropertiesDelegate = System.Threading.Interlocked.CompareExchange<ChangeExecutedTaskPropertiesDelegate>(ref bx, lcl_ChangeExecutedTaskPropertiesDelegate3, lcl_ChangeExecutedTaskPropertiesDelegate2);
+                    lcl_ChangeExecutedTaskPropertiesDelegate = System.Threading.Interlocked.CompareExchange<ChangeExecutedTaskPropertiesDelegate>(ref m_ChangeExecutedTaskPropertiesHandler, lcl_ChangeExecutedTaskPropertiesDelegate3, lcl_ChangeExecutedTaskPropertiesDelegate2);
                 }
                 while(lcl_ChangeExecutedTaskPropertiesDelegate != lcl_ChangeExecutedTaskPropertiesDelegate2);
             }
@@ -141,12 +140,12 @@ namespace BelveNex.AMTA.Managers
             {
                 ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate;
                 ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate2;
-                lcl_ChangeExecutedTaskPropertiesDelegate = bx;
+                lcl_ChangeExecutedTaskPropertiesDelegate = m_ChangeExecutedTaskPropertiesHandler;
                 do
                 {
                     lcl_ChangeExecutedTaskPropertiesDelegate2 = lcl_ChangeExecutedTaskPropertiesDelegate;
                     ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate3 = (ChangeExecutedTaskPropertiesDelegate)System.Delegate.Remove((System.Delegate)lcl_ChangeExecutedTaskPropertiesDelegate2, (System.Delegate)value);
-                    lcl_ChangeExecutedTaskPropertiesDelegate = System.Threading.Interlocked.CompareExchange<ChangeExecutedTaskPropertiesDelegate>(ref bx, lcl_ChangeExecutedTaskPropertiesDelegate3, lcl_ChangeExecutedTaskPropertiesDelegate2);
+                    lcl_ChangeExecutedTaskPropertiesDelegate = System.Threading.Interlocked.CompareExchange<ChangeExecutedTaskPropertiesDelegate>(ref m_ChangeExecutedTaskPropertiesHandler, lcl_ChangeExecutedTaskPropertiesDelegate3, lcl_ChangeExecutedTaskPropertiesDelegate2);
                 }
                 while (lcl_ChangeExecutedTaskPropertiesDelegate != lcl_ChangeExecutedTaskPropertiesDelegate2);
             }
@@ -154,7 +153,7 @@ namespace BelveNex.AMTA.Managers
 
         protected void RaiseChangeExecutedTaskProperties(TaskServiceObjectInformationConstruct taskInfo)
         {
-            if (bx != null) bx(taskInfo);
+            if (m_ChangeExecutedTaskPropertiesHandler != null) m_ChangeExecutedTaskPropertiesHandler(taskInfo);
             
         }
 
@@ -168,12 +167,12 @@ namespace BelveNex.AMTA.Managers
             {
                 SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate;
                 SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate2;
-                lcl_SetSystemTriggeringStateFinishedDelegate = bz;
+                lcl_SetSystemTriggeringStateFinishedDelegate = m_SetSystemTriggeringStateFinishedHandler;
                 do
                 {
                     lcl_SetSystemTriggeringStateFinishedDelegate2 = lcl_SetSystemTriggeringStateFinishedDelegate;
                     SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate3 = (SetSystemTriggeringStateFinishedDelegate)System.Delegate.Combine((System.Delegate)lcl_SetSystemTriggeringStateFinishedDelegate2, (System.Delegate)value);
-                    lcl_SetSystemTriggeringStateFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetSystemTriggeringStateFinishedDelegate>(ref bz, lcl_SetSystemTriggeringStateFinishedDelegate3, lcl_SetSystemTriggeringStateFinishedDelegate2);
+                    lcl_SetSystemTriggeringStateFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetSystemTriggeringStateFinishedDelegate>(ref m_SetSystemTriggeringStateFinishedHandler, lcl_SetSystemTriggeringStateFinishedDelegate3, lcl_SetSystemTriggeringStateFinishedDelegate2);
                 }
                 while(lcl_SetSystemTriggeringStateFinishedDelegate != lcl_SetSystemTriggeringStateFinishedDelegate2);
             }
@@ -181,12 +180,12 @@ namespace BelveNex.AMTA.Managers
             {
                 SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate;
                 SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate2;
-                lcl_SetSystemTriggeringStateFinishedDelegate = bz;
+                lcl_SetSystemTriggeringStateFinishedDelegate = m_SetSystemTriggeringStateFinishedHandler;
                 do
                 {
                     lcl_SetSystemTriggeringStateFinishedDelegate2 = lcl_SetSystemTriggeringStateFinishedDelegate;
                     SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate3 = (SetSystemTriggeringStateFinishedDelegate)System.Delegate.Remove((System.Delegate)lcl_SetSystemTriggeringStateFinishedDelegate2, (System.Delegate)value);
-                    lcl_SetSystemTriggeringStateFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetSystemTriggeringStateFinishedDelegate>(ref bz, lcl_SetSystemTriggeringStateFinishedDelegate3, lcl_SetSystemTriggeringStateFinishedDelegate2);
+                    lcl_SetSystemTriggeringStateFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetSystemTriggeringStateFinishedDelegate>(ref m_SetSystemTriggeringStateFinishedHandler, lcl_SetSystemTriggeringStateFinishedDelegate3, lcl_SetSystemTriggeringStateFinishedDelegate2);
                 }
                 while (lcl_SetSystemTriggeringStateFinishedDelegate != lcl_SetSystemTriggeringStateFinishedDelegate2);
             }
@@ -194,7 +193,7 @@ namespace BelveNex.AMTA.Managers
 
         protected void RaiseSetSystemTriggeringStateFinished()
         {
-            if (bz != null) bz();
+            if (m_SetSystemTriggeringStateFinishedHandler != null) m_SetSystemTriggeringStateFinishedHandler();
             
         }
 
@@ -209,12 +208,12 @@ namespace BelveNex.AMTA.Managers
             {
                 ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate;
                 ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate2;
-                lcl_ShowWindowProgressCircleDelegate = ca;
+                lcl_ShowWindowProgressCircleDelegate = m_ShowWindowProgressCircleHandler;
                 do
                 {
                     lcl_ShowWindowProgressCircleDelegate2 = lcl_ShowWindowProgressCircleDelegate;
                     ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate3 = (ShowWindowProgressCircleDelegate)System.Delegate.Combine((System.Delegate)lcl_ShowWindowProgressCircleDelegate2, (System.Delegate)value);
-                    lcl_ShowWindowProgressCircleDelegate = System.Threading.Interlocked.CompareExchange<ShowWindowProgressCircleDelegate>(ref ca, lcl_ShowWindowProgressCircleDelegate3, lcl_ShowWindowProgressCircleDelegate2);
+                    lcl_ShowWindowProgressCircleDelegate = System.Threading.Interlocked.CompareExchange<ShowWindowProgressCircleDelegate>(ref m_ShowWindowProgressCircleHandler, lcl_ShowWindowProgressCircleDelegate3, lcl_ShowWindowProgressCircleDelegate2);
                 }
                 while(lcl_ShowWindowProgressCircleDelegate != lcl_ShowWindowProgressCircleDelegate2);
             }
@@ -222,12 +221,12 @@ namespace BelveNex.AMTA.Managers
             {
                 ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate;
                 ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate2;
-                lcl_ShowWindowProgressCircleDelegate = ca;
+                lcl_ShowWindowProgressCircleDelegate = m_ShowWindowProgressCircleHandler;
                 do
                 {
                     lcl_ShowWindowProgressCircleDelegate2 = lcl_ShowWindowProgressCircleDelegate;
                     ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate3 = (ShowWindowProgressCircleDelegate)System.Delegate.Remove((System.Delegate)lcl_ShowWindowProgressCircleDelegate2, (System.Delegate)value);
-                    lcl_ShowWindowProgressCircleDelegate = System.Threading.Interlocked.CompareExchange<ShowWindowProgressCircleDelegate>(ref ca, lcl_ShowWindowProgressCircleDelegate3, lcl_ShowWindowProgressCircleDelegate2);
+                    lcl_ShowWindowProgressCircleDelegate = System.Threading.Interlocked.CompareExchange<ShowWindowProgressCircleDelegate>(ref m_ShowWindowProgressCircleHandler, lcl_ShowWindowProgressCircleDelegate3, lcl_ShowWindowProgressCircleDelegate2);
                 }
                 while (lcl_ShowWindowProgressCircleDelegate != lcl_ShowWindowProgressCircleDelegate2);
             }
@@ -235,7 +234,7 @@ namespace BelveNex.AMTA.Managers
 
         protected void RaiseShowWindowProgressCircle(bool show)
         {
-            if (ca != null) ca(show);
+            if (m_ShowWindowProgressCircleHandler != null) m_ShowWindowProgressCircleHandler(show);
             
         }
 
@@ -249,12 +248,12 @@ namespace BelveNex.AMTA.Managers
             {
                 SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate;
                 SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate2;
-                lcl_SetTaskServicePreferencesFinishedDelegate = cb;
+                lcl_SetTaskServicePreferencesFinishedDelegate = m_SetTaskServicePreferencesFinishedHandler;
                 do
                 {
                     lcl_SetTaskServicePreferencesFinishedDelegate2 = lcl_SetTaskServicePreferencesFinishedDelegate;
                     SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate3 = (SetTaskServicePreferencesFinishedDelegate)System.Delegate.Combine((System.Delegate)lcl_SetTaskServicePreferencesFinishedDelegate2, (System.Delegate)value);
-                    lcl_SetTaskServicePreferencesFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetTaskServicePreferencesFinishedDelegate>(ref cb, lcl_SetTaskServicePreferencesFinishedDelegate3, lcl_SetTaskServicePreferencesFinishedDelegate2);
+                    lcl_SetTaskServicePreferencesFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetTaskServicePreferencesFinishedDelegate>(ref m_SetTaskServicePreferencesFinishedHandler, lcl_SetTaskServicePreferencesFinishedDelegate3, lcl_SetTaskServicePreferencesFinishedDelegate2);
                 }
                 while(lcl_SetTaskServicePreferencesFinishedDelegate != lcl_SetTaskServicePreferencesFinishedDelegate2);
             }
@@ -262,12 +261,12 @@ namespace BelveNex.AMTA.Managers
             {
                 SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate;
                 SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate2;
-                lcl_SetTaskServicePreferencesFinishedDelegate = cb;
+                lcl_SetTaskServicePreferencesFinishedDelegate = m_SetTaskServicePreferencesFinishedHandler;
                 do
                 {
                     lcl_SetTaskServicePreferencesFinishedDelegate2 = lcl_SetTaskServicePreferencesFinishedDelegate;
                     SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate3 = (SetTaskServicePreferencesFinishedDelegate)System.Delegate.Remove((System.Delegate)lcl_SetTaskServicePreferencesFinishedDelegate2, (System.Delegate)value);
-                    lcl_SetTaskServicePreferencesFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetTaskServicePreferencesFinishedDelegate>(ref cb, lcl_SetTaskServicePreferencesFinishedDelegate3, lcl_SetTaskServicePreferencesFinishedDelegate2);
+                    lcl_SetTaskServicePreferencesFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetTaskServicePreferencesFinishedDelegate>(ref m_SetTaskServicePreferencesFinishedHandler, lcl_SetTaskServicePreferencesFinishedDelegate3, lcl_SetTaskServicePreferencesFinishedDelegate2);
                 }
                 while (lcl_SetTaskServicePreferencesFinishedDelegate != lcl_SetTaskServicePreferencesFinishedDelegate2);
             }
@@ -275,7 +274,7 @@ namespace BelveNex.AMTA.Managers
 
         protected void RaiseSetTaskServicePreferencesFinished()
         {
-            if (cb != null) cb();
+            if (m_SetTaskServicePreferencesFinishedHandler != null) m_SetTaskServicePreferencesFinishedHandler();
             
         }
 
@@ -289,12 +288,12 @@ namespace BelveNex.AMTA.Managers
             {
                 LicenseReceivedDelegate lcl_LicenseReceivedDelegate;
                 LicenseReceivedDelegate lcl_LicenseReceivedDelegate2;
-                lcl_LicenseReceivedDelegate = cc;
+                lcl_LicenseReceivedDelegate = m_LicenseReceivedHandler;
                 do
                 {
                     lcl_LicenseReceivedDelegate2 = lcl_LicenseReceivedDelegate;
                     LicenseReceivedDelegate lcl_LicenseReceivedDelegate3 = (LicenseReceivedDelegate)System.Delegate.Combine((System.Delegate)lcl_LicenseReceivedDelegate2, (System.Delegate)value);
-                    lcl_LicenseReceivedDelegate = System.Threading.Interlocked.CompareExchange<LicenseReceivedDelegate>(ref cc, lcl_LicenseReceivedDelegate3, lcl_LicenseReceivedDelegate2);
+                    lcl_LicenseReceivedDelegate = System.Threading.Interlocked.CompareExchange<LicenseReceivedDelegate>(ref m_LicenseReceivedHandler, lcl_LicenseReceivedDelegate3, lcl_LicenseReceivedDelegate2);
                 }
                 while(lcl_LicenseReceivedDelegate != lcl_LicenseReceivedDelegate2);
             }
@@ -302,12 +301,12 @@ namespace BelveNex.AMTA.Managers
             {
                 LicenseReceivedDelegate lcl_LicenseReceivedDelegate;
                 LicenseReceivedDelegate lcl_LicenseReceivedDelegate2;
-                lcl_LicenseReceivedDelegate = cc;
+                lcl_LicenseReceivedDelegate = m_LicenseReceivedHandler;
                 do
                 {
                     lcl_LicenseReceivedDelegate2 = lcl_LicenseReceivedDelegate;
                     LicenseReceivedDelegate lcl_LicenseReceivedDelegate3 = (LicenseReceivedDelegate)System.Delegate.Remove((System.Delegate)lcl_LicenseReceivedDelegate2, (System.Delegate)value);
-                    lcl_LicenseReceivedDelegate = System.Threading.Interlocked.CompareExchange<LicenseReceivedDelegate>(ref cc, lcl_LicenseReceivedDelegate3, lcl_LicenseReceivedDelegate2);
+                    lcl_LicenseReceivedDelegate = System.Threading.Interlocked.CompareExchange<LicenseReceivedDelegate>(ref m_LicenseReceivedHandler, lcl_LicenseReceivedDelegate3, lcl_LicenseReceivedDelegate2);
                 }
                 while(lcl_LicenseReceivedDelegate != lcl_LicenseReceivedDelegate2);
             }
@@ -319,7 +318,7 @@ namespace BelveNex.AMTA.Managers
         /// </summary>
         protected void RaiseLicenseReceived(string connectionID, bool isChanged, string computerName)
         {
-            if (cc != null) cc(connectionID, isChanged, computerName);
+            if (m_LicenseReceivedHandler != null) m_LicenseReceivedHandler(connectionID, isChanged, computerName);
             
         }
 
@@ -334,12 +333,12 @@ namespace BelveNex.AMTA.Managers
             {
                 LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate;
                 LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate2;
-                lcl_LicensingCallFailedDelegate = cd;
+                lcl_LicensingCallFailedDelegate = m_LicensingCallFailedHandler;
                 do
                 {
                     lcl_LicensingCallFailedDelegate2 = lcl_LicensingCallFailedDelegate;
                     LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate3 = (LicensingCallFailedDelegate)System.Delegate.Combine((System.Delegate)lcl_LicensingCallFailedDelegate2, (System.Delegate)value);
-                    lcl_LicensingCallFailedDelegate = System.Threading.Interlocked.CompareExchange<LicensingCallFailedDelegate>(ref cd, lcl_LicensingCallFailedDelegate3, lcl_LicensingCallFailedDelegate2);
+                    lcl_LicensingCallFailedDelegate = System.Threading.Interlocked.CompareExchange<LicensingCallFailedDelegate>(ref m_LicensingCallFailedHandler, lcl_LicensingCallFailedDelegate3, lcl_LicensingCallFailedDelegate2);
                 }
                 while(lcl_LicensingCallFailedDelegate != lcl_LicensingCallFailedDelegate2);
             }
@@ -347,12 +346,12 @@ namespace BelveNex.AMTA.Managers
             {
                 LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate;
                 LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate2;
-                lcl_LicensingCallFailedDelegate = cd;
+                lcl_LicensingCallFailedDelegate = m_LicensingCallFailedHandler;
                 do
                 {
                     lcl_LicensingCallFailedDelegate2 = lcl_LicensingCallFailedDelegate;
                     LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate3 = (LicensingCallFailedDelegate)System.Delegate.Remove((System.Delegate)lcl_LicensingCallFailedDelegate2, (System.Delegate)value);
-                    lcl_LicensingCallFailedDelegate = System.Threading.Interlocked.CompareExchange<LicensingCallFailedDelegate>(ref cd, lcl_LicensingCallFailedDelegate3, lcl_LicensingCallFailedDelegate2);
+                    lcl_LicensingCallFailedDelegate = System.Threading.Interlocked.CompareExchange<LicensingCallFailedDelegate>(ref m_LicensingCallFailedHandler, lcl_LicensingCallFailedDelegate3, lcl_LicensingCallFailedDelegate2);
                 }
                 while (lcl_LicensingCallFailedDelegate != lcl_LicensingCallFailedDelegate2);
             }
@@ -360,7 +359,7 @@ namespace BelveNex.AMTA.Managers
 
         protected void RaiseLicensingCallFailed(string connectionID, string computerName, string message)
         {
-            if (cd != null) cd(connectionID, computerName, message);
+            if (m_LicensingCallFailedHandler != null) m_LicensingCallFailedHandler(connectionID, computerName, message);
             
         }
 
@@ -374,12 +373,12 @@ namespace BelveNex.AMTA.Managers
             {
                 TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate;
                 TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate2;
-                lcl_TrialLicenseKeyReceivedDelegate = ce;
+                lcl_TrialLicenseKeyReceivedDelegate = m_TrialLicenseKeyReceivedHandler;
                 do
                 {
                     lcl_TrialLicenseKeyReceivedDelegate2 = lcl_TrialLicenseKeyReceivedDelegate;
                     TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate3 = (TrialLicenseKeyReceivedDelegate)System.Delegate.Combine((System.Delegate)lcl_TrialLicenseKeyReceivedDelegate2, (System.Delegate)value);
-                    lcl_TrialLicenseKeyReceivedDelegate = System.Threading.Interlocked.CompareExchange<TrialLicenseKeyReceivedDelegate>(ref ce, lcl_TrialLicenseKeyReceivedDelegate3, lcl_TrialLicenseKeyReceivedDelegate2);
+                    lcl_TrialLicenseKeyReceivedDelegate = System.Threading.Interlocked.CompareExchange<TrialLicenseKeyReceivedDelegate>(ref m_TrialLicenseKeyReceivedHandler, lcl_TrialLicenseKeyReceivedDelegate3, lcl_TrialLicenseKeyReceivedDelegate2);
                 }
                 while(lcl_TrialLicenseKeyReceivedDelegate != lcl_TrialLicenseKeyReceivedDelegate2);
             }
@@ -387,12 +386,12 @@ namespace BelveNex.AMTA.Managers
             {
                 TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate;
                 TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate2;
-                lcl_TrialLicenseKeyReceivedDelegate = ce;
+                lcl_TrialLicenseKeyReceivedDelegate = m_TrialLicenseKeyReceivedHandler;
                 do
                 {
                     lcl_TrialLicenseKeyReceivedDelegate2 = lcl_TrialLicenseKeyReceivedDelegate;
                     TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate3 = (TrialLicenseKeyReceivedDelegate)System.Delegate.Remove((System.Delegate)lcl_TrialLicenseKeyReceivedDelegate2, (System.Delegate)value);
-                    lcl_TrialLicenseKeyReceivedDelegate = System.Threading.Interlocked.CompareExchange<TrialLicenseKeyReceivedDelegate>(ref ce, lcl_TrialLicenseKeyReceivedDelegate3, lcl_TrialLicenseKeyReceivedDelegate2);
+                    lcl_TrialLicenseKeyReceivedDelegate = System.Threading.Interlocked.CompareExchange<TrialLicenseKeyReceivedDelegate>(ref m_TrialLicenseKeyReceivedHandler, lcl_TrialLicenseKeyReceivedDelegate3, lcl_TrialLicenseKeyReceivedDelegate2);
                 }
                 while (lcl_TrialLicenseKeyReceivedDelegate != lcl_TrialLicenseKeyReceivedDelegate2);
             }
@@ -403,7 +402,7 @@ namespace BelveNex.AMTA.Managers
         /// </summary>
         protected void RaiseTrialLicenseKeyReceived(string connectionID, string trialKeys)
         {
-            if (ce != null) ce(connectionID, trialKeys);
+            if (m_TrialLicenseKeyReceivedHandler != null) m_TrialLicenseKeyReceivedHandler(connectionID, trialKeys);
             
         }
 

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Collections;
 using BelveNex.Licensing;
 using System.IO;
-using BelveNex.Resources.AMTA;
 using BelveNex.Resources.AMTA.Managers;
 using BelveNex.Communications.Client.AMTS;
 using BelveNex.Utilities.v10;
 using BelveNex.Messages.WCF.AMTS;
 using BelveNex.Constructs.v10;
-using BelveNex.Triggers.Runtime;
 
 namespace BelveNex.AMTA.Managers
 {
