@@ -180,6 +180,46 @@ namespace BelveNex.TaskService
             return response;
         }
 
+        #region Conversions
+        /// <summary>
+        /// The steps of a new task.
+        /// </summary>
+        internal const string EmptySteps = "<STEPS>\r\n</STEPS>";
+
+        internal static string NewID()
+        {
+            return "{" + Guid.NewGuid() + "}";
+        }
+
+        /// <summary>
+        /// The parent ID as the service reports it: the root is RootParentID.
+        /// </summary>
+        internal static string OutgoingParentID(string parentID)
+        {
+            return string.IsNullOrEmpty(parentID) ? RootParentID : parentID;
+        }
+
+        internal static FolderConstruct ToFolderConstruct(FolderRecord folder)
+        {
+            return new FolderConstruct { ID = folder.ID, Name = folder.Name, ParentID = OutgoingParentID(folder.ParentID), CreatedOn = folder.CreatedOn };
+        }
+
+        internal static ManagedTaskConstruct ToManagedTaskConstruct(TaskRecord task)
+        {
+            return new ManagedTaskConstruct { ID = task.ID, Name = task.Name, ParentID = OutgoingParentID(task.ParentID), PasswordProtectedWrite = task.PasswordProtectedWrite, Enabled = task.Enabled, Encrypted = task.Encrypted };
+        }
+
+        internal static TaskServiceObjectInformationConstruct ToInformationConstruct(TaskRecord task)
+        {
+            return new TaskServiceObjectInformationConstruct { ID = task.ID, Name = task.Name, ParentID = OutgoingParentID(task.ParentID), AutomationObjectType = ConstructType.Task, PasswordProtectedWrite = task.PasswordProtectedWrite, CreatedOn = task.CreatedOn };
+        }
+
+        internal static TaskServiceObjectInformationConstruct ToInformationConstruct(FolderRecord folder)
+        {
+            return new TaskServiceObjectInformationConstruct { ID = folder.ID, Name = folder.Name, ParentID = OutgoingParentID(folder.ParentID), AutomationObjectType = ConstructType.Folder, CreatedOn = folder.CreatedOn };
+        }
+        #endregion
+
         #region Logs
         /// <summary>
         /// Records an event in the service's event log, at the current UTC time.
