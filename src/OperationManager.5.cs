@@ -369,10 +369,8 @@ namespace BelveNex.AMTA.Managers
             {
                 var host = connection.HostName;
                 SetConnectionProperties(connection);
-                // SetConnectionProperties sets only its own copy of the parameter to null, so this
-                // check sees the caller's reference, which is non-null once the dereference above
-                // has succeeded.
-                if (connection == null)
+                // SetConnectionProperties leaves HostIP unset when the host name does not resolve.
+                if (string.IsNullOrEmpty(connection.HostIP))
                 {
                     RaiseConnectionFailed(host, string.Format(AMTAResources.Managers.R.ErrorDNSFailureStringFormat, host));
                 }
@@ -525,9 +523,8 @@ namespace BelveNex.AMTA.Managers
                     }
                     else
                     {
-                        // Assigning null here changes only the local parameter; the caller keeps
-                        // its object, and HostIP stays at whatever value it had before.
-                        connection = null;
+                        // No address: HostIP is cleared, which OpenConnection reports as a DNS failure.
+                        connection.HostIP = null;
                         return;
                     }
                 }
@@ -535,7 +532,7 @@ namespace BelveNex.AMTA.Managers
                 {
                     // A failed DNS lookup lands here as well; the method returns without a HostIP,
                     // and the port default and the IsLocal flag below are skipped.
-                    connection = null;
+                    connection.HostIP = null;
                     return;
                 }
             }
