@@ -25,8 +25,13 @@ namespace BelveNex.Resources.AMTA
             return char.ToUpper(words[0]) + words.Substring(1).ToLower();
         }
 
+        /// <summary>
+        /// The readable name, followed by the item's name where one is given.
+        /// </summary>
         public static string GetLocalizedFieldName(Enum value, string name)
         {
+            if (string.IsNullOrEmpty(name))
+                return GetLocalizedFieldName(value);
             return string.Format("{0}: {1}", GetLocalizedFieldName(value), name);
         }
     }
