@@ -57,10 +57,11 @@ namespace BelveNex.AMTA.Managers.Tests
                 Assert.Equal(TaskServiceOperationResult_t.TaskNameAlreadyExistsInTargetFolder, ((TaskServiceOperationResultConstruct)copy.PerTaskResults[0]).Result);
                 s.Connection.Proxy.CopyTasks(new CopyTasksRequestMessage { Token = s.Connection.Token, DestinationFolderID = b.ID, CutCopyObjects = Items(t.ID, PasteConflictState_t.SoftConflictMakeUnique) });
                 s.Connection.Proxy.MoveTasks(new MoveTasksRequestMessage { Token = s.Connection.Token, DestinationFolderID = b.ID, CutCopyObjects = Items(t.ID, PasteConflictState_t.SoftConflictOverwrite, u.ID, PasteConflictState_t.SoftConflictSkip) });
+                s.Connection.Proxy.CopyTasks(new CopyTasksRequestMessage { Token = s.Connection.Token, DestinationFolderID = a.ID, CutCopyObjects = Items(u.ID, PasteConflictState_t.SoftConflictMakeUnique, u.ID, PasteConflictState_t.SoftConflictOverwrite) });
 
                 Assert.Equal(new[] { "A", "T", "T (2)", "U" }, s.List(b.ID));
                 Assert.Equal(t.ID, s.Manager.ListContent[1].ID);
-                Assert.Equal(new[] { "U" }, s.List(a.ID));
+                Assert.Equal(new[] { "U", "U (2)" }, s.List(a.ID));
             }
         }
 

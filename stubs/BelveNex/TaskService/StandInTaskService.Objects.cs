@@ -528,8 +528,8 @@ namespace BelveNex.TaskService
         /// The copy or move of items (CutCopyPasteConstruct) into a folder; each item is answered in
         /// objects with its Name and in results. A task whose name another task uses in the folder
         /// (for a copy, the task itself too) answers SoftConflict and is left; SoftConflictMakeUnique
-        /// gives it a unique name, SoftConflictOverwrite deletes the other task first and
-        /// SoftConflictSkip leaves it. A folder item is only answered, SoftConflict when a folder of
+        /// gives it a unique name, SoftConflictOverwrite deletes the other task first (a copy onto
+        /// itself changes nothing) and SoftConflictSkip leaves it. A folder item is only answered, SoftConflict when a folder of
         /// its name is in the destination: CutCopyPasteController makes the folder and pastes its
         /// contents itself, then deletes the emptied origin of a move.
         /// </summary>
@@ -555,19 +555,20 @@ namespace BelveNex.TaskService
                 else
                 {
                     result.Name = item.Name = task.Name;
+                    bool overwrite = item.ConflictState == PasteConflictState_t.SoftConflictOverwrite;
                     TaskRecord other = TasksIn(destinationID).FirstOrDefault(t => t.Name == task.Name && (t != task || !move));
-                    if (item.ConflictState == PasteConflictState_t.SoftConflictSkip)
+                    if (item.ConflictState == PasteConflictState_t.SoftConflictSkip || (overwrite && other == task))
                     {
-                        result.Text = "Skipped.";
+                        result.Text = "Left as it is.";
                     }
-                    else if (other != null && item.ConflictState != PasteConflictState_t.SoftConflictMakeUnique && item.ConflictState != PasteConflictState_t.SoftConflictOverwrite)
+                    else if (other != null && !overwrite && item.ConflictState != PasteConflictState_t.SoftConflictMakeUnique)
                     {
                         item.ConflictState = PasteConflictState_t.SoftConflict;
                         result.Result = TaskServiceOperationResult_t.TaskNameAlreadyExistsInTargetFolder;
                     }
-                    else if (other != task || move)
+                    else
                     {
-                        if (other != null && item.ConflictState == PasteConflictState_t.SoftConflictOverwrite)
+                        if (overwrite && other != null)
                         {
                             m_Tasks.Remove(other.ID);
                             LogEvent(TaskServiceEventLogType_t.Audit, string.Format("Task \"{0}\" replaced by a pasted task.", other.Name), other.ID, null);
