@@ -24,7 +24,7 @@ namespace BelveNex.TaskService
             {
                 response.Result = TaskServiceOperationResult_t.InvalidArgument;
             }
-            else if (m_Folders.Values.Any(f => f.ParentID == parentID && f.Name == request.Folder.Name))
+            else if (FolderNameUsed(parentID, request.Folder.Name, null))
             {
                 response.Result = TaskServiceOperationResult_t.Name_Exists;
             }
@@ -56,7 +56,7 @@ namespace BelveNex.TaskService
             {
                 response.Result = TaskServiceOperationResult_t.InvalidArgument;
             }
-            else if (m_Folders.Values.Any(f => f.ParentID == parentID && f.Name == request.Folder.Name && f.ID != folder.ID))
+            else if (FolderNameUsed(parentID, request.Folder.Name, folder.ID))
             {
                 response.Result = TaskServiceOperationResult_t.Name_Exists;
             }
@@ -219,7 +219,7 @@ namespace BelveNex.TaskService
             {
                 response.Result = TaskServiceOperationResult_t.InvalidArgument;
             }
-            else if (m_Tasks.Values.Any(t => t.ParentID == parentID && t.Name == request.Task.Name))
+            else if (TaskNameUsed(parentID, request.Task.Name, null))
             {
                 response.Result = TaskServiceOperationResult_t.TaskNameAlreadyExistsInTargetFolder;
             }
@@ -305,7 +305,7 @@ namespace BelveNex.TaskService
         /// </summary>
         internal ValidateTaskPasswordResponseMessage ValidateTaskPassword(ValidateTaskPasswordRequestMessage request)
         {
-            return new ValidateTaskPasswordResponseMessage { Result = WriteResult(FindTask(request.ID), request.Password) };
+            return new ValidateTaskPasswordResponseMessage { Result = Write(request.ID, request.Password, task => { }) };
         }
 
         /// <summary>
@@ -331,14 +331,14 @@ namespace BelveNex.TaskService
         /// </summary>
         internal SetTaskStepsResponseMessage SetTaskSteps(SetTaskStepsRequestMessage request)
         {
-            TaskRecord task = FindTask(request.TaskID);
-            SetTaskStepsResponseMessage response = new SetTaskStepsResponseMessage { Result = WriteResult(task, request.Password) };
-            if (response.Result == TaskServiceOperationResult_t.Success)
+            return new SetTaskStepsResponseMessage
             {
-                task.AML = request.AML ?? string.Empty;
-                LogEvent(TaskServiceEventLogType_t.Audit, string.Format("Steps of task \"{0}\" saved.", task.Name), task.ID, null);
-            }
-            return response;
+                Result = Write(request.TaskID, request.Password, task =>
+                {
+                    task.AML = request.AML ?? string.Empty;
+                    LogEvent(TaskServiceEventLogType_t.Audit, string.Format("Steps of task \"{0}\" saved.", task.Name), task.ID, null);
+                })
+            };
         }
 
         /// <summary>
@@ -346,14 +346,14 @@ namespace BelveNex.TaskService
         /// </summary>
         internal SetEncryptedStateOfTaskResponseMessage SetEncryptedStateOfTask(SetEncryptedStateOfTaskRequestMessage request)
         {
-            TaskRecord task = FindTask(request.ID);
-            SetEncryptedStateOfTaskResponseMessage response = new SetEncryptedStateOfTaskResponseMessage { Result = WriteResult(task, request.Password) };
-            if (response.Result == TaskServiceOperationResult_t.Success)
+            return new SetEncryptedStateOfTaskResponseMessage
             {
-                task.Encrypted = request.Encrypt;
-                LogEvent(TaskServiceEventLogType_t.Audit, string.Format("Task \"{0}\" {1}.", task.Name, request.Encrypt ? "encrypted" : "decrypted"), task.ID, null);
-            }
-            return response;
+                Result = Write(request.ID, request.Password, task =>
+                {
+                    task.Encrypted = request.Encrypt;
+                    LogEvent(TaskServiceEventLogType_t.Audit, string.Format("Task \"{0}\" {1}.", task.Name, request.Encrypt ? "encrypted" : "decrypted"), task.ID, null);
+                })
+            };
         }
 
         /// <summary>
@@ -361,19 +361,14 @@ namespace BelveNex.TaskService
         /// </summary>
         internal SetEnabledStateOfTasksResponseMessage SetEnabledStateOfTasks(SetEnabledStateOfTasksRequestMessage request)
         {
-            SetEnabledStateOfTasksResponseMessage response = new SetEnabledStateOfTasksResponseMessage { PerTaskResults = new ArrayList() };
-            foreach (ManagedObjectAccessRequestConstruct identifier in request.TaskIdentifiers ?? new ArrayList())
+            return new SetEnabledStateOfTasksResponseMessage
             {
-                TaskRecord task = FindTask(identifier.ID);
-                TaskServiceOperationResultConstruct result = ItemResult(task, identifier);
-                if (result.Result == TaskServiceOperationResult_t.Success)
+                PerTaskResults = WriteEach(request.TaskIdentifiers, task =>
                 {
                     task.Enabled = request.Enabled;
                     LogEvent(TaskServiceEventLogType_t.Audit, string.Format("Task \"{0}\" {1}.", task.Name, request.Enabled ? "enabled" : "disabled"), task.ID, null);
-                }
-                response.PerTaskResults.Add(result);
-            }
-            return response;
+                })
+            };
         }
 
         /// <summary>
@@ -382,19 +377,14 @@ namespace BelveNex.TaskService
         /// </summary>
         internal DeleteTasksResponseMessage DeleteTasks(DeleteTasksRequestMessage request)
         {
-            DeleteTasksResponseMessage response = new DeleteTasksResponseMessage { PerTaskResults = new ArrayList() };
-            foreach (ManagedObjectAccessRequestConstruct identifier in request.TaskIdentifiers ?? new ArrayList())
+            return new DeleteTasksResponseMessage
             {
-                TaskRecord task = FindTask(identifier.ID);
-                TaskServiceOperationResultConstruct result = ItemResult(task, identifier);
-                if (result.Result == TaskServiceOperationResult_t.Success)
+                PerTaskResults = WriteEach(request.TaskIdentifiers, task =>
                 {
                     m_Tasks.Remove(task.ID);
                     LogEvent(TaskServiceEventLogType_t.Audit, string.Format("Task \"{0}\" deleted.", task.Name), task.ID, null);
-                }
-                response.PerTaskResults.Add(result);
-            }
-            return response;
+                })
+            };
         }
 
         /// <summary>
@@ -546,7 +536,7 @@ namespace BelveNex.TaskService
                 if (item.ID != null && m_Folders.TryGetValue(item.ID, out folder))
                 {
                     result.Name = item.Name = folder.Name;
-                    item.ConflictState = m_Folders.Values.Any(f => f.ParentID == destinationID && f.Name == folder.Name) ? PasteConflictState_t.SoftConflict : PasteConflictState_t.NoConflict;
+                    item.ConflictState = FolderNameUsed(destinationID, folder.Name, null) ? PasteConflictState_t.SoftConflict : PasteConflictState_t.NoConflict;
                 }
                 else if (task == null)
                 {
@@ -652,6 +642,11 @@ namespace BelveNex.TaskService
             return task;
         }
 
+        private bool FolderNameUsed(string parentID, string name, string exceptFolderID)
+        {
+            return m_Folders.Values.Any(f => f.ParentID == parentID && f.Name == name && f.ID != exceptFolderID);
+        }
+
         private bool TaskNameUsed(string folderID, string name, string exceptTaskID)
         {
             return TasksIn(folderID).Any(t => t.Name == name && t.ID != exceptTaskID);
@@ -673,19 +668,33 @@ namespace BelveNex.TaskService
             return !task.PasswordProtectedWrite || password == task.Password;
         }
 
-        private static TaskServiceOperationResult_t WriteResult(TaskRecord task, string password)
+        /// <summary>
+        /// Does a write to a task that the password opens (see WriteAllowed) and answers the result.
+        /// </summary>
+        private TaskServiceOperationResult_t Write(string taskID, string password, Action<TaskRecord> write)
         {
+            TaskRecord task = FindTask(taskID);
             if (task == null)
                 return TaskServiceOperationResult_t.ObjectNotFound;
-            return WriteAllowed(task, password) ? TaskServiceOperationResult_t.Success : TaskServiceOperationResult_t.InvalidPassword;
+            if (!WriteAllowed(task, password))
+                return TaskServiceOperationResult_t.InvalidPassword;
+            write(task);
+            return TaskServiceOperationResult_t.Success;
         }
 
         /// <summary>
-        /// The result of a write to one task of a list, named by the task's name or else the ID asked for.
+        /// Does a write to each task of a list (ManagedObjectAccessRequestConstruct) on its own; each
+        /// result is named by the task's name, or else by the ID asked for.
         /// </summary>
-        private static TaskServiceOperationResultConstruct ItemResult(TaskRecord task, ManagedObjectAccessRequestConstruct identifier)
+        private ArrayList WriteEach(ArrayList identifiers, Action<TaskRecord> write)
         {
-            return new TaskServiceOperationResultConstruct { Name = task == null ? identifier.ID : task.Name, Result = WriteResult(task, identifier.Password) };
+            ArrayList results = new ArrayList();
+            foreach (ManagedObjectAccessRequestConstruct identifier in identifiers ?? new ArrayList())
+            {
+                TaskRecord task = FindTask(identifier.ID);
+                results.Add(new TaskServiceOperationResultConstruct { Name = task == null ? identifier.ID : task.Name, Result = Write(identifier.ID, identifier.Password, write) });
+            }
+            return results;
         }
 
         private static string Entry(ArrayList list, int index)
