@@ -18,17 +18,17 @@ namespace BelveNex.AMTA.Managers.Tests
             AMConnection connection = TestHost.Connect(manager, service);
             ManagedTaskConstruct good = TaskSetup.AddTask(manager, connection, "Good");
             ManagedTaskConstruct bad = TaskSetup.AddTask(manager, connection, "Bad");
-            service.GiveTaskSteps(bad.ID, "<STEPS><STEP>");
-            // An empty list keeps a finished error task from refreshing it through the folder contents.
-            manager.RequestFolderContentAsync(string.Empty, string.Empty, null);
+            manager.RequestTaskStepsUpdateAsync(connection.ID, bad.ID, string.Empty, "<STEPS><STEP>");
             ConcurrentQueue<TaskServiceInformationConstruct> information = new ConcurrentQueue<TaskServiceInformationConstruct>();
             ConcurrentQueue<Tuple<TaskServiceMessageConstruct, string>> messages = new ConcurrentQueue<Tuple<TaskServiceMessageConstruct, string>>();
             ConcurrentQueue<ArrayList> running = new ConcurrentQueue<ArrayList>();
             ConcurrentQueue<ManagedTaskErrorRecordConstruct> errorWindows = new ConcurrentQueue<ManagedTaskErrorRecordConstruct>();
+            ConcurrentQueue<TaskServiceObjectInformationConstruct> changed = new ConcurrentQueue<TaskServiceObjectInformationConstruct>();
             manager.TaskServiceInformationRefreshed += (id, info) => information.Enqueue(info);
             manager.AMTSMessageReceived += (host, message, error) => messages.Enqueue(Tuple.Create(message, error));
             manager.RunningTaskReceived += (conn, tasks) => running.Enqueue(tasks);
             manager.ShowTaskExecutionErrorWindow += (conn, record) => errorWindows.Enqueue(record);
+            manager.ChangeExecutedTaskProperties += task => changed.Enqueue(task);
 
             TestHost.License(connection);
             manager.RequestTaskRunAsync(good.ID, string.Empty);
@@ -51,6 +51,7 @@ namespace BelveNex.AMTA.Managers.Tests
             Assert.Equal(RunTaskResult_t.UnhandledException, record.Result);
             Assert.StartsWith("The steps do not load", record.ErrorText);
             Assert.Equal(record.ErrorText, error.Item2);
+            Assert.True(TestHost.WaitFor(() => changed.Any(task => task.ID == bad.ID)));
             manager.CleanupForClosing();
             service.Stop();
         }
@@ -128,7 +129,7 @@ namespace BelveNex.AMTA.Managers.Tests
             AMConnection connection = TestHost.Connect(manager, service);
             ManagedTaskConstruct task = TaskSetup.AddTask(manager, connection, "Failing");
             ManagedTaskConstruct other = TaskSetup.AddTask(manager, connection, "Other");
-            service.GiveTaskSteps(task.ID, "not AML");
+            manager.RequestTaskStepsUpdateAsync(connection.ID, task.ID, string.Empty, "not AML");
             DateTime before = DateTime.UtcNow;
             manager.RequestTaskRunAsync(task.ID, string.Empty);
             manager.RequestTaskRunAsync(other.ID, string.Empty);

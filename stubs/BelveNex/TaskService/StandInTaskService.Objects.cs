@@ -412,7 +412,7 @@ namespace BelveNex.TaskService
         /// A name used in the folder fails, or is made unique with GenerateUniqueNames.
         /// OverwriteExistingIDs replaces the task of the file's ID, or else the task of that name in
         /// the folder (a write-protected one needs Passwords' entry). Otherwise the file's ID is
-        /// kept unless GenerateUniqueIDs is set or the ID is taken. RunOnImport runs nothing here.
+        /// kept unless GenerateUniqueIDs is set or the ID is taken. RunOnImport runs each imported task.
         /// </summary>
         internal ImportTasksResponseMessage ImportTasks(ImportTasksRequestMessage request)
         {
@@ -461,6 +461,8 @@ namespace BelveNex.TaskService
                 m_Tasks[task.ID] = task;
                 result.Text = task.ID;
                 LogEvent(TaskServiceEventLogType_t.Audit, string.Format("Task \"{0}\" imported{1}.", task.Name, existing == null ? string.Empty : " over the existing task"), task.ID, null);
+                if (request.RunOnImport)
+                    RunTask(new RunTaskRequestMessage { TaskID = task.ID });
             }
             return response;
         }

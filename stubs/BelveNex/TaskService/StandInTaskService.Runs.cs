@@ -66,17 +66,6 @@ namespace BelveNex.TaskService
                 m_Tasks[taskID].Triggers.Add(trigger);
             }
         }
-
-        /// <summary>
-        /// Gives a task its steps as the caller writes them, parsed or not, e.g. steps whose runs fail.
-        /// </summary>
-        public void GiveTaskSteps(string taskID, string aml)
-        {
-            lock (m_Lock)
-            {
-                m_Tasks[taskID].AML = aml;
-            }
-        }
         #endregion
 
         #region Runs
