@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using BelveNex.Constructs.v10;
-using BelveNex.TaskService;
 using Xunit;
 
 namespace BelveNex.AMTA.Managers.Tests
@@ -12,27 +11,25 @@ namespace BelveNex.AMTA.Managers.Tests
         [Fact]
         public void EventLogIsWalkedInSlicesUntilFinished()
         {
-            OperationManager manager = TestHost.NewManager();
-            StandInTaskService service = TestHost.StartService();
-            AMConnection connection = TestHost.Connect(manager, service);
-            manager.DesktopUserPreferences.ReportQueriesPerDay = 24;
-            manager.DesktopUserPreferences.ReportMaxRecordsPerQuery = 1;
-            ConcurrentQueue<string> received = new ConcurrentQueue<string>();
-            manager.TaskEventsReceived += (id, events) => received.Enqueue(string.Join("|", events.Cast<TaskServiceEventConstruct>().Select(e => e.Text)));
-            manager.SystemEventsReceived += (id, events) => received.Enqueue("system");
-            manager.AuditEventsReceived += (id, events) => received.Enqueue("audit");
-            manager.LogEventsReceivedFinished += id => received.Enqueue("finished");
-            manager.RequestTaskRunAsync(TaskSetup.AddTask(manager, connection, "First").ID, string.Empty);
-            manager.RequestTaskRunAsync(TaskSetup.AddTask(manager, connection, "Second").ID, string.Empty);
+            using (TestSession s = new TestSession())
+            {
+                s.Manager.DesktopUserPreferences.ReportQueriesPerDay = 24;
+                s.Manager.DesktopUserPreferences.ReportMaxRecordsPerQuery = 1;
+                ConcurrentQueue<string> received = new ConcurrentQueue<string>();
+                s.Manager.TaskEventsReceived += (id, events) => received.Enqueue(string.Join("|", events.Cast<TaskServiceEventConstruct>().Select(e => e.Text)));
+                s.Manager.SystemEventsReceived += (id, events) => received.Enqueue("system");
+                s.Manager.AuditEventsReceived += (id, events) => received.Enqueue("audit");
+                s.Manager.LogEventsReceivedFinished += id => received.Enqueue("finished");
+                s.Manager.RequestTaskRunAsync(s.AddTask(string.Empty, "First").ID, string.Empty);
+                s.Manager.RequestTaskRunAsync(s.AddTask(string.Empty, "Second").ID, string.Empty);
 
-            // Three one-hour slices, walked from the newest; the runs fall in the oldest.
-            DateTime now = DateTime.UtcNow;
-            manager.StartRequestLogRecordsAsync(new EventLogInfo(connection.ID, TaskServiceEventLogType_t.Task) { BeginDate = now.AddMinutes(-30), EndDate = now.AddMinutes(150) });
+                // Three one-hour slices, walked from the newest; the runs fall in the oldest.
+                DateTime now = DateTime.UtcNow;
+                s.Manager.StartRequestLogRecordsAsync(new EventLogInfo(s.ID, TaskServiceEventLogType_t.Task) { BeginDate = now.AddMinutes(-30), EndDate = now.AddMinutes(150) });
 
-            Assert.True(TestHost.WaitFor(() => received.Contains("finished")));
-            Assert.Equal(new[] { "Task \"Second\" started.", "finished" }, received);
-            manager.CleanupForClosing();
-            service.Stop();
+                Assert.True(TestHost.WaitFor(() => received.Contains("finished")));
+                Assert.Equal(new[] { "Task \"Second\" started.", "finished" }, received);
+            }
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using BelveNex.Constructs.v10;
-using BelveNex.TaskService;
 using Xunit;
 
 namespace BelveNex.AMTA.Managers.Tests
@@ -13,120 +12,110 @@ namespace BelveNex.AMTA.Managers.Tests
         [Fact]
         public void PreferencesAreReadAndSet()
         {
-            OperationManager manager = TestHost.NewManager();
-            StandInTaskService service = TestHost.StartService();
-            TestHost.Connect(manager, service);
-            int finished = 0;
-            manager.SetTaskServicePreferencesFinished += () => finished++;
+            using (TestSession s = new TestSession())
+            {
+                int finished = 0;
+                s.Manager.SetTaskServicePreferencesFinished += () => finished++;
 
-            TaskServicePreferencesConstruct before = manager.GetTaskServicePreferences();
-            manager.RequestSetTaskServicePreferencesAsync(new TaskServicePreferencesConstruct { MaxConcurrentTasks = 3, EventLogRetentionDays = 7 });
+                TaskServicePreferencesConstruct before = s.Manager.GetTaskServicePreferences();
+                s.Manager.RequestSetTaskServicePreferencesAsync(new TaskServicePreferencesConstruct { MaxConcurrentTasks = 3, EventLogRetentionDays = 7 });
 
-            Assert.True(TestHost.WaitFor(() => finished == 1));
-            TaskServicePreferencesConstruct after = manager.GetTaskServicePreferences();
-            Assert.Equal(new[] { 10, 30, 3, 7 }, new[] { before.MaxConcurrentTasks, before.EventLogRetentionDays, after.MaxConcurrentTasks, after.EventLogRetentionDays });
-            manager.CleanupForClosing();
-            service.Stop();
+                Assert.True(TestHost.WaitFor(() => finished == 1));
+                TaskServicePreferencesConstruct after = s.Manager.GetTaskServicePreferences();
+                Assert.Equal(new[] { 10, 30, 3, 7 }, new[] { before.MaxConcurrentTasks, before.EventLogRetentionDays, after.MaxConcurrentTasks, after.EventLogRetentionDays });
+            }
         }
 
         [Fact]
         public void TriggeringTurnedOffIsLoggedAsASystemEvent()
         {
-            OperationManager manager = TestHost.NewManager();
-            StandInTaskService service = TestHost.StartService();
-            AMConnection connection = TestHost.Connect(manager, service);
-            ConcurrentQueue<string> received = new ConcurrentQueue<string>();
-            manager.SetSystemTriggeringStateFinished += () => received.Enqueue("set");
-            manager.SystemEventsReceived += (id, events) => received.Enqueue(string.Join("|", events.Cast<TaskServiceEventConstruct>().Select(e => e.Text)));
-            manager.LogEventsReceivedFinished += id => received.Enqueue("finished");
+            using (TestSession s = new TestSession())
+            {
+                ConcurrentQueue<string> received = new ConcurrentQueue<string>();
+                s.Manager.SetSystemTriggeringStateFinished += () => received.Enqueue("set");
+                s.Manager.SystemEventsReceived += (id, events) => received.Enqueue(string.Join("|", events.Cast<TaskServiceEventConstruct>().Select(e => e.Text)));
+                s.Manager.LogEventsReceivedFinished += id => received.Enqueue("finished");
 
-            manager.RequestTaskTriggeringStateChangedAsync(false);
-            Assert.True(TestHost.WaitFor(() => received.Contains("set")));
-            manager.StartRequestLogRecordsAsync(new EventLogInfo(connection.ID, TaskServiceEventLogType_t.System) { BeginDate = DateTime.UtcNow.AddHours(-1), EndDate = DateTime.UtcNow.AddHours(1) });
+                s.Manager.RequestTaskTriggeringStateChangedAsync(false);
+                Assert.True(TestHost.WaitFor(() => received.Contains("set")));
+                s.Manager.StartRequestLogRecordsAsync(new EventLogInfo(s.ID, TaskServiceEventLogType_t.System) { BeginDate = DateTime.UtcNow.AddHours(-1), EndDate = DateTime.UtcNow.AddHours(1) });
 
-            Assert.True(TestHost.WaitFor(() => received.Contains("finished")));
-            Assert.Equal("set", received.First());
-            Assert.StartsWith("Triggering turned off.|", received.ElementAt(1));
-            manager.CleanupForClosing();
-            service.Stop();
+                Assert.True(TestHost.WaitFor(() => received.Contains("finished")));
+                Assert.Equal("set", received.First());
+                Assert.StartsWith("Triggering turned off.|", received.ElementAt(1));
+            }
         }
 
         [Fact]
         public void BackupIsWrittenToAFileAndRestoredFromIt()
         {
-            OperationManager manager = TestHost.NewManager();
-            StandInTaskService service = TestHost.StartService();
-            AMConnection connection = TestHost.Connect(manager, service);
-            ManagedTaskConstruct kept = TaskSetup.AddTask(manager, connection, "Kept");
-            ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
-            manager.ShowWindowProgressCircle += show => seen.Enqueue(show ? "circle" : "done");
-            manager.HolidayFileReceived += content => seen.Enqueue(content);
-            manager.ShowOutputMessage += (host, message, isError) => seen.Enqueue(message);
-            manager.RequestHolidayFileSaveAsync("2026-12-25");
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bak");
+            using (TestSession s = new TestSession())
+            {
+                ManagedTaskConstruct kept = s.AddTask(string.Empty, "Kept");
+                ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
+                s.Manager.ShowWindowProgressCircle += show => seen.Enqueue(show ? "circle" : "done");
+                s.Manager.HolidayFileReceived += content => seen.Enqueue(content);
+                s.Manager.ShowOutputMessage += (host, message, isError) => seen.Enqueue(message);
+                s.Manager.RequestHolidayFileSaveAsync("2026-12-25");
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bak");
 
-            manager.RequestDataBackupAsync(true, true, file);
-            Assert.True(TestHost.WaitFor(() => seen.Contains("done")));
-            Assert.True(new FileInfo(file).Length > 0);
+                s.Manager.RequestDataBackupAsync(true, true, file);
+                Assert.True(TestHost.WaitFor(() => seen.Contains("done")));
+                Assert.True(new FileInfo(file).Length > 0);
 
-            ManagedTaskConstruct later = TaskSetup.AddTask(manager, connection, "Later");
-            manager.RequestHolidayFileSaveAsync("2027-01-01");
-            manager.RequestDataRestoreAsync(true, true, file);
-            manager.RequestHolidayFileAsync();
-            manager.RequestTaskRunAsync(later.ID, string.Empty);
-            manager.RequestTaskRunAsync(kept.ID, string.Empty);
+                ManagedTaskConstruct later = s.AddTask(string.Empty, "Later");
+                s.Manager.RequestHolidayFileSaveAsync("2027-01-01");
+                s.Manager.RequestDataRestoreAsync(true, true, file);
+                s.Manager.RequestHolidayFileAsync();
+                s.Manager.RequestTaskRunAsync(later.ID, string.Empty);
+                s.Manager.RequestTaskRunAsync(kept.ID, string.Empty);
 
-            Assert.True(TestHost.WaitFor(() => seen.Count == 6));
-            Assert.Equal(new[] { "circle", "done", "circle", "done", "2026-12-25", "Task not found" }, seen);
-            Assert.Single(TaskSetup.History(manager, connection, kept.ID));
-            File.Delete(file);
-            manager.CleanupForClosing();
-            service.Stop();
+                Assert.True(TestHost.WaitFor(() => seen.Count == 6));
+                Assert.Equal(new[] { "circle", "done", "circle", "done", "2026-12-25", "Task not found" }, seen);
+                Assert.Single(s.History(kept.ID));
+                File.Delete(file);
+            }
         }
 
         [Fact]
         public void RestoreOfAnUnreadableFileSendsNothingAndOfANonBackupFails()
         {
-            OperationManager manager = TestHost.NewManager();
-            StandInTaskService service = TestHost.StartService();
-            TestHost.Connect(manager, service);
-            ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
-            manager.ShowWindowProgressCircle += show => seen.Enqueue(show ? "circle" : "done");
-            manager.ShowErrorMessage += (title, message) => seen.Enqueue(message);
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bak");
+            using (TestSession s = new TestSession())
+            {
+                ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
+                s.Manager.ShowWindowProgressCircle += show => seen.Enqueue(show ? "circle" : "done");
+                s.Manager.ShowErrorMessage += (title, message) => seen.Enqueue(message);
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bak");
 
-            manager.RequestDataRestoreAsync(true, true, file);
-            Assert.Empty(seen);
+                s.Manager.RequestDataRestoreAsync(true, true, file);
+                Assert.Empty(seen);
 
-            File.WriteAllText(file, "not a backup");
-            manager.RequestDataRestoreAsync(true, true, file);
-            Assert.True(TestHost.WaitFor(() => seen.Contains("done")));
-            Assert.Equal(new[] { "circle", "Operation failed", "done" }, seen);
-            File.Delete(file);
-            manager.CleanupForClosing();
-            service.Stop();
+                File.WriteAllText(file, "not a backup");
+                s.Manager.RequestDataRestoreAsync(true, true, file);
+                Assert.True(TestHost.WaitFor(() => seen.Contains("done")));
+                Assert.Equal(new[] { "circle", "Operation failed", "done" }, seen);
+                File.Delete(file);
+            }
         }
 
         [Fact]
         public void HolidayFileIsMissingThenRefusedWhenInvalidThenKept()
         {
-            OperationManager manager = TestHost.NewManager();
-            StandInTaskService service = TestHost.StartService();
-            TestHost.Connect(manager, service);
-            ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
-            manager.ShowErrorMessage += (title, message) => seen.Enqueue(message);
-            manager.HolidayFileReceived += content => seen.Enqueue(content);
-            string holidays = "2026-12-25\r\n\r\n2027-01-01\r\n";
+            using (TestSession s = new TestSession())
+            {
+                ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
+                s.Manager.ShowErrorMessage += (title, message) => seen.Enqueue(message);
+                s.Manager.HolidayFileReceived += content => seen.Enqueue(content);
+                string holidays = "2026-12-25\r\n\r\n2027-01-01\r\n";
 
-            manager.RequestHolidayFileAsync();
-            manager.RequestHolidayFileSaveAsync("2026-12-25\r\nnot a date");
-            manager.RequestHolidayFileSaveAsync(holidays);
-            manager.RequestHolidayFileAsync();
+                s.Manager.RequestHolidayFileAsync();
+                s.Manager.RequestHolidayFileSaveAsync("2026-12-25\r\nnot a date");
+                s.Manager.RequestHolidayFileSaveAsync(holidays);
+                s.Manager.RequestHolidayFileAsync();
 
-            Assert.True(TestHost.WaitFor(() => seen.Count == 3));
-            Assert.Equal(new[] { "Holiday file not exist", "Invalid holiday file", holidays }, seen);
-            manager.CleanupForClosing();
-            service.Stop();
+                Assert.True(TestHost.WaitFor(() => seen.Count == 3));
+                Assert.Equal(new[] { "Holiday file not exist", "Invalid holiday file", holidays }, seen);
+            }
         }
     }
 }

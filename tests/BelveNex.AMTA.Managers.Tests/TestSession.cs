@@ -56,6 +56,15 @@ namespace BelveNex.AMTA.Managers.Tests
         }
 
         /// <summary>
+        /// The task's history of the last and next hour, oldest first, as "instance ID: text".
+        /// </summary>
+        public string[] History(string taskID)
+        {
+            return Manager.GetTaskExecutionHistory(ID, taskID, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddHours(1), 100, true)
+                .Events.Cast<TaskServiceEventConstruct>().Select(e => e.InstanceID + ": " + e.Text).ToArray();
+        }
+
+        /// <summary>
         /// Access requests from pairs of ID and password.
         /// </summary>
         public static List<ManagedObjectAccessRequestConstruct> Access(params string[] idsAndPasswords)
