@@ -20,7 +20,7 @@ namespace BelveNex.TaskService
         {
             FolderResponseMessage response = new FolderResponseMessage();
             string parentID = request.Folder.ParentID ?? string.Empty;
-            if (string.IsNullOrEmpty(request.Folder.Name) || (parentID.Length > 0 && !m_Folders.ContainsKey(parentID)))
+            if (string.IsNullOrEmpty(request.Folder.Name) || !FolderExists(parentID))
             {
                 response.Result = TaskServiceOperationResult_t.InvalidArgument;
             }
@@ -215,7 +215,7 @@ namespace BelveNex.TaskService
         {
             TaskResponseMessage response = new TaskResponseMessage();
             string parentID = request.Task.ParentID ?? string.Empty;
-            if (string.IsNullOrEmpty(request.Task.Name) || (parentID.Length > 0 && !m_Folders.ContainsKey(parentID)))
+            if (string.IsNullOrEmpty(request.Task.Name) || !FolderExists(parentID))
             {
                 response.Result = TaskServiceOperationResult_t.InvalidArgument;
             }
