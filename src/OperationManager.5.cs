@@ -897,7 +897,7 @@ namespace BelveNex.AMTA.Managers
 
         public bool AreTaskBuildersStillOpen()
         {
-            foreach (var item in m_TaskBuilderProcessIDs)
+            foreach (var item in m_TaskBuilderProcessIDs.ToArray())
             {
                 try
                 {
