@@ -22,8 +22,8 @@ namespace BelveNex.AMTA.Managers.Tests
                 s.Manager.RequestTaskCreationAsync(a.ID, "Three", string.Empty);
                 s.Manager.RequestTaskCreationAsync(new ManagedTaskConstruct { ParentID = s.ID, Name = "Four" }, "pw");
 
-                Assert.True(TestHost.WaitFor(() => s.Manager.ListContent.Count == 5));
-                Assert.Equal(4, s.Log.Lines.Count(l => l.StartsWith("ListRefreshed|") && l.EndsWith("|True")));
+                Assert.True(TestHost.WaitFor(() => s.Log.Lines.Count(l => l.StartsWith("ListRefreshed|") && l.EndsWith("|True")) == 4));
+                Assert.Equal(5, s.Manager.ListContent.Count);
                 Assert.Equal(new[] { "Sync " + s.ID, "One " + a.ID, "Two " + a.ID, "Three " + a.ID, "Four " + s.ID }, s.Manager.ListContent.Select(c => c.Name + " " + c.ParentID));
                 Assert.True(s.Manager.ListContent[4].PasswordProtectedWrite);
             }
