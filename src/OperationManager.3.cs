@@ -97,12 +97,9 @@ namespace BelveNex.AMTA.Managers
                     if (folderToRename != null)
                     {
                         folderToRename.Name = newName;
-                        if (isListView)
-                        {
-                            // The renamed folder's ID is remembered only for a rename started from
-                            // the list view.
-                            m_RenamedListFolderID = constructID;
-                        }
+                        // Every folder rename sets the remembered ID: the folder's ID for a rename
+                        // started from the list view, empty for one started from the tree.
+                        m_RenamedListFolderID = isListView ? constructID : string.Empty;
                         RenameFolderAsync(connection, folderToRename);
                         value = true;
                     }

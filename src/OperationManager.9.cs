@@ -141,10 +141,10 @@ namespace BelveNex.AMTA.Managers
                         RaiseShowErrorMessage(R.TaskServiceOperationWindowTitleFolderModify,
                             R.TaskServiceOperationResultNameExistsFolder);
 
-                        // m_RenamedListFolderID is set only when a rename started from the list
-                        // view. An empty value means the rename came from the tree, so the tree is
-                        // sent back into rename mode. Otherwise the list is, and the ID is cleared
-                        // so a later tree rename is not sent to the list.
+                        // m_RenamedListFolderID is set by every folder rename: empty when it
+                        // started from the tree, so the tree is sent back into rename mode, and
+                        // the folder's ID when it started from the list view, which is then sent
+                        // back into rename mode on that folder.
                         if (string.IsNullOrEmpty(m_RenamedListFolderID))
                         {
                             RaiseTreeRefreshed(string.Empty, true); // try again

@@ -137,7 +137,7 @@ namespace BelveNex.AMTA.Managers.Tests
             using (TestSession s = new TestSession())
             {
                 FolderConstruct a = s.AddFolder(s.ID, "A");
-                s.AddFolder(s.ID, "B");
+                FolderConstruct b = s.AddFolder(s.ID, "B");
                 ManagedTaskConstruct t = s.AddTask(s.ID, "T");
                 s.AddTask(s.ID, "U");
                 s.List(s.ID);
@@ -156,6 +156,13 @@ namespace BelveNex.AMTA.Managers.Tests
                 Assert.True(s.Log.WaitFor("ListRefreshed|" + a.ID + "|True"));
                 Assert.True(s.Log.Has("ShowErrorMessage|" + TestSession.Text("TaskServiceOperationWindowTitleFolderModify") + "|" + TestSession.Text("TaskServiceOperationResultNameExistsFolder")));
                 Assert.Equal("\\A2", s.Manager.GetFolderProperties(s.ID, a.ID)[2]);
+
+                // A successful list rename, then a tree rename that clashes, goes back to the tree.
+                s.Manager.RenameConstructAsync(s.ID, ConstructType.Folder, a.ID, "A3", true, string.Empty);
+                Assert.True(TestHost.WaitFor(() => s.Manager.GetFolderProperties(s.ID, a.ID)[2] == "\\A3"));
+                s.Log.Clear();
+                s.Manager.RenameConstructAsync(s.ID, ConstructType.Folder, b.ID, "A3", false, string.Empty);
+                Assert.True(s.Log.WaitFor("TreeRefreshed||True"));
             }
         }
 
