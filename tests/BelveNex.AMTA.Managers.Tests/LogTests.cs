@@ -16,7 +16,12 @@ namespace BelveNex.AMTA.Managers.Tests
                 s.Manager.DesktopUserPreferences.ReportQueriesPerDay = 24;
                 s.Manager.DesktopUserPreferences.ReportMaxRecordsPerQuery = 1;
                 ConcurrentQueue<string> received = new ConcurrentQueue<string>();
-                s.Manager.TaskEventsReceived += (id, events) => received.Enqueue(string.Join("|", events.Cast<TaskServiceEventConstruct>().Select(e => e.Text)));
+                DateTime newest = DateTime.MinValue;
+                s.Manager.TaskEventsReceived += (id, events) =>
+                {
+                    newest = events.Cast<TaskServiceEventConstruct>().First().EventTime;
+                    received.Enqueue(string.Join("|", events.Cast<TaskServiceEventConstruct>().Select(e => e.Text)));
+                };
                 s.Manager.SystemEventsReceived += (id, events) => received.Enqueue("system");
                 s.Manager.AuditEventsReceived += (id, events) => received.Enqueue("audit");
                 s.Manager.LogEventsReceivedFinished += id => received.Enqueue("finished");
@@ -27,6 +32,12 @@ namespace BelveNex.AMTA.Managers.Tests
                 DateTime now = DateTime.UtcNow;
                 s.Manager.StartRequestLogRecordsAsync(new EventLogInfo(s.ID, TaskServiceEventLogType_t.Task) { BeginDate = now.AddMinutes(-30), EndDate = now.AddMinutes(150) });
 
+                Assert.True(TestHost.WaitFor(() => received.Contains("finished")));
+                Assert.Equal(new[] { "Task \"Second\" started.", "finished" }, received);
+
+                // An event on the boundary between two slices comes back once.
+                received = new ConcurrentQueue<string>();
+                s.Manager.StartRequestLogRecordsAsync(new EventLogInfo(s.ID, TaskServiceEventLogType_t.Task) { BeginDate = newest.AddMinutes(-30), EndDate = newest.AddHours(1) });
                 Assert.True(TestHost.WaitFor(() => received.Contains("finished")));
                 Assert.Equal(new[] { "Task \"Second\" started.", "finished" }, received);
             }

@@ -273,7 +273,7 @@ namespace BelveNex.TaskService
 
         #region Events
         /// <summary>
-        /// The events that match, with EventTime in [begin, end), at most maxRecords of them (all when
+        /// The events that match, with EventTime in [begin, end], at most maxRecords of them (all when
         /// it is not positive). The log is kept in time order.
         /// </summary>
         private ArrayList SelectEvents(Func<TaskServiceEventConstruct, bool> match, DateTime begin, DateTime end, long maxRecords, bool ascending)
@@ -281,7 +281,7 @@ namespace BelveNex.TaskService
             List<TaskServiceEventConstruct> events;
             lock (m_Events)
             {
-                events = m_Events.Where(e => match(e) && e.EventTime >= begin && e.EventTime < end).ToList();
+                events = m_Events.Where(e => match(e) && e.EventTime >= begin && e.EventTime <= end).ToList();
             }
             if (!ascending)
                 events.Reverse();

@@ -222,13 +222,15 @@ namespace BelveNex.TaskService
 
         #region Logs
         /// <summary>
-        /// Records an event in the service's event log, at the current UTC time.
+        /// Records an event in the service's event log, at the current UTC time kept to the
+        /// millisecond, as a database would keep it.
         /// </summary>
         internal void LogEvent(TaskServiceEventLogType_t type, string text, string taskID, string instanceID)
         {
+            DateTime now = DateTime.UtcNow;
             lock (m_Events)
             {
-                m_Events.Add(new TaskServiceEventConstruct { Type = type, EventTime = DateTime.UtcNow, Text = text, TaskID = taskID, InstanceID = instanceID });
+                m_Events.Add(new TaskServiceEventConstruct { Type = type, EventTime = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMillisecond)), Text = text, TaskID = taskID, InstanceID = instanceID });
             }
         }
 
