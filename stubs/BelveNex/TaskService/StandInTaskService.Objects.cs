@@ -518,10 +518,13 @@ namespace BelveNex.TaskService
         #region Helpers
         /// <summary>
         /// The copy or move of items (CutCopyPasteConstruct) into a folder; each item is answered in
-        /// objects with its Name and in results. A task whose name another task uses in the folder
-        /// (for a copy, the task itself too) answers SoftConflict and is left; SoftConflictMakeUnique
-        /// gives it a unique name, SoftConflictOverwrite deletes the other task first (a copy onto
-        /// itself changes nothing) and SoftConflictSkip leaves it. A folder item is only answered, SoftConflict when a folder of
+        /// objects with its Name and in results. A task sent as NoConflict is only answered, as
+        /// CutCopyPasteController first asks before it pastes: SoftConflict when another task uses
+        /// its name in the folder (for a copy, the task itself too). A task sent with a resolution
+        /// is pasted, unless it conflicts and is not to be made unique or overwrite the other:
+        /// SoftConflictMakeUnique gives it a unique name, SoftConflictOverwrite deletes the other
+        /// task first (a copy onto itself changes nothing) and SoftConflictSkip leaves it when it
+        /// conflicts and pastes it otherwise. A folder item is only answered, SoftConflict when a folder of
         /// its name is in the destination: CutCopyPasteController makes the folder and pastes its
         /// contents itself, then deletes the emptied origin of a move.
         /// </summary>
@@ -549,14 +552,17 @@ namespace BelveNex.TaskService
                     result.Name = item.Name = task.Name;
                     bool overwrite = item.ConflictState == PasteConflictState_t.SoftConflictOverwrite;
                     TaskRecord other = TasksIn(destinationID).FirstOrDefault(t => t.Name == task.Name && (t != task || !move));
-                    if (item.ConflictState == PasteConflictState_t.SoftConflictSkip || (overwrite && other == task))
+                    if ((item.ConflictState == PasteConflictState_t.SoftConflictSkip && other != null) || (overwrite && other == task))
                     {
                         result.Text = "Left as it is.";
                     }
-                    else if (other != null && !overwrite && item.ConflictState != PasteConflictState_t.SoftConflictMakeUnique)
+                    else if (item.ConflictState == PasteConflictState_t.NoConflict || (other != null && !overwrite && item.ConflictState != PasteConflictState_t.SoftConflictMakeUnique))
                     {
-                        item.ConflictState = PasteConflictState_t.SoftConflict;
-                        result.Result = TaskServiceOperationResult_t.TaskNameAlreadyExistsInTargetFolder;
+                        if (other != null)
+                        {
+                            item.ConflictState = PasteConflictState_t.SoftConflict;
+                            result.Result = TaskServiceOperationResult_t.TaskNameAlreadyExistsInTargetFolder;
+                        }
                     }
                     else
                     {
