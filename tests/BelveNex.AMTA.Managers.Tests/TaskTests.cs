@@ -154,12 +154,13 @@ namespace BelveNex.AMTA.Managers.Tests
             using (TestSession s = new TestSession())
             {
                 ManagedTaskConstruct t = s.AddTask(s.ID, "Tom & \"Jerry\"");
+                s.Service.AddScheduleTrigger(t.ID, "<SCHEDULETRIGGER ID=\"{T1}\" TASKID=\"\" START=\"2026-12-15T10:00:00Z\" INTERVAL=\"01:00:00\" />");
                 string file = Path.GetTempFileName();
 
                 s.Manager.RequestTaskExportAsync(file, new ManagedObjectAccessRequestConstruct { ID = t.ID });
                 s.Manager.RequestTaskExportAsync(file, new ManagedObjectAccessRequestConstruct { ID = "{no such task}" });
 
-                Assert.Equal("<AMTASK NAME=\"Tom &amp; &quot;Jerry&quot;\" ID=\"" + t.ID + "\">\r\n<STEPS>\r\n</STEPS>\r\n</AMTASK>", File.ReadAllText(file));
+                Assert.Equal("<AMTASK NAME=\"Tom &amp; &quot;Jerry&quot;\" ID=\"" + t.ID + "\">\r\n<STEPS>\r\n</STEPS>\r\n<SCHEDULETRIGGER ID=\"{T1}\" TASKID=\"" + t.ID + "\" START=\"2026-12-15T10:00:00Z\" INTERVAL=\"01:00:00\" />\r\n</AMTASK>", File.ReadAllText(file));
                 Assert.True(s.Log.Has("ShowErrorMessage|" + TestSession.Text("TaskServiceOperationWindowTitleTaskExport") + "|Object not found"));
                 File.Delete(file);
             }

@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using BelveNex.Constructs.v10;
 using BelveNex.Messages.WCF.AMTS;
+using BelveNex.Triggers.Stock.Runtime;
 
 namespace BelveNex.TaskService
 {
@@ -412,7 +413,8 @@ namespace BelveNex.TaskService
         /// A name used in the folder fails, or is made unique with GenerateUniqueNames.
         /// OverwriteExistingIDs replaces the task of the file's ID, or else the task of that name in
         /// the folder (a write-protected one needs Passwords' entry). Otherwise the file's ID is
-        /// kept unless GenerateUniqueIDs is set or the ID is taken. RunOnImport runs each imported task.
+        /// kept unless GenerateUniqueIDs is set or the ID is taken. ImportTriggers gives the task the
+        /// file's triggers. RunOnImport runs each imported task.
         /// </summary>
         internal ImportTasksResponseMessage ImportTasks(ImportTasksRequestMessage request)
         {
@@ -427,9 +429,10 @@ namespace BelveNex.TaskService
             for (int i = 0; i < contents.Count; i++)
             {
                 string fileName = null, fileID = null, steps;
+                List<ScheduleTriggerConstruct> triggers;
                 try
                 {
-                    ReadTaskFile(Encoding.Unicode.GetString(Convert.FromBase64String((string)contents[i])), out fileName, out fileID, out steps);
+                    ReadTaskFile(Encoding.Unicode.GetString(Convert.FromBase64String((string)contents[i])), out fileName, out fileID, out steps, out triggers);
                 }
                 catch (Exception e) when (e is FormatException || e is ArgumentException)
                 {
@@ -458,6 +461,12 @@ namespace BelveNex.TaskService
                 task.Name = result.Name = UniqueTaskName(folderID, name, task.ID);
                 task.ParentID = folderID;
                 task.AML = steps;
+                if (request.ImportTriggers)
+                {
+                    // The triggers keep their IDs while the task keeps the file's ID.
+                    task.Triggers = triggers;
+                    task.Triggers.ForEach(t => { t.AssociatedTaskID = task.ID; t.ID = task.ID == fileID ? t.ID : NewID(); });
+                }
                 m_Tasks[task.ID] = task;
                 result.Text = task.ID;
                 LogEvent(TaskServiceEventLogType_t.Audit, string.Format("Task \"{0}\" imported{1}.", task.Name, existing == null ? string.Empty : " over the existing task"), task.ID, null);
@@ -711,25 +720,29 @@ namespace BelveNex.TaskService
             return string.IsNullOrEmpty(entry) ? null : entry;
         }
 
-        private static readonly Regex m_TaskFile = new Regex("^\\s*<AMTASK NAME=\"([^\"]*)\" ID=\"([^\"]*)\">\\r?\\n?(.*?)\\r?\\n?</AMTASK>\\s*$", RegexOptions.Singleline);
+        private static readonly Regex m_TaskFile = new Regex("^\\s*<AMTASK NAME=\"([^\"]*)\" ID=\"([^\"]*)\">\\r?\\n?(.*?)\\r?\\n?((?:<SCHEDULETRIGGER [^>]*/>\\r?\\n?)*)</AMTASK>\\s*$", RegexOptions.Singleline);
+        private static readonly Regex m_TriggerElement = new Regex("<SCHEDULETRIGGER [^>]*/>");
 
         /// <summary>
-        /// A task file: the steps wrapped in an AMTASK element that carries the task's name and ID.
+        /// A task file: the steps, then the task's triggers (SCHEDULETRIGGER elements) a line each,
+        /// wrapped in an AMTASK element that carries the task's name and ID.
         /// </summary>
         internal static string TaskFile(TaskRecord task)
         {
-            return string.Format("<AMTASK NAME=\"{0}\" ID=\"{1}\">\r\n{2}\r\n</AMTASK>", SecurityElement.Escape(task.Name), task.ID, task.AML);
+            return string.Format("<AMTASK NAME=\"{0}\" ID=\"{1}\">\r\n{2}\r\n{3}</AMTASK>", SecurityElement.Escape(task.Name), task.ID, task.AML, string.Concat(task.Triggers.Select(t => t.ToAml() + "\r\n")));
         }
 
         /// <summary>
-        /// Reads a task file back; a text without the AMTASK element is bare steps, with no name or ID.
+        /// Reads a task file back; a text without the AMTASK element is bare steps, with no name, ID
+        /// or triggers.
         /// </summary>
-        private static void ReadTaskFile(string text, out string name, out string id, out string steps)
+        private static void ReadTaskFile(string text, out string name, out string id, out string steps, out List<ScheduleTriggerConstruct> triggers)
         {
             Match match = m_TaskFile.Match(text);
             name = match.Success ? new SecurityElement("n", match.Groups[1].Value).Text : null;
             id = match.Success ? match.Groups[2].Value : null;
             steps = match.Success ? match.Groups[3].Value : text;
+            triggers = m_TriggerElement.Matches(match.Success ? match.Groups[4].Value : string.Empty).Cast<Match>().Select(m => ScheduleTriggerConstruct.FromAml(m.Value)).ToList();
         }
         #endregion
     }
