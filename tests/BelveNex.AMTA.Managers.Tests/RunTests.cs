@@ -122,7 +122,7 @@ namespace BelveNex.AMTA.Managers.Tests
                 ManagedTaskConstruct task = s.AddTask(string.Empty, "Failing");
                 ManagedTaskConstruct other = s.AddTask(string.Empty, "Other");
                 s.Manager.RequestTaskStepsUpdateAsync(s.ID, task.ID, string.Empty, "not AML");
-                DateTime before = DateTime.UtcNow;
+                DateTime before = DateTime.UtcNow.AddMilliseconds(-1); // the service keeps event times to the millisecond
                 s.Manager.RequestTaskRunAsync(task.ID, string.Empty);
                 s.Manager.RequestTaskRunAsync(other.ID, string.Empty);
                 Assert.True(TestHost.WaitFor(() => s.History(other.ID).Length == 1));
