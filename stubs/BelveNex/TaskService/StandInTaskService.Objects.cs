@@ -565,13 +565,14 @@ namespace BelveNex.TaskService
                     {
                         result.Text = "Left as it is.";
                     }
-                    else if (item.ConflictState == PasteConflictState_t.NoConflict || (other != null && !overwrite && item.ConflictState != PasteConflictState_t.SoftConflictMakeUnique))
+                    else if (other != null && !overwrite && item.ConflictState != PasteConflictState_t.SoftConflictMakeUnique)
                     {
-                        if (other != null)
-                        {
-                            item.ConflictState = PasteConflictState_t.SoftConflict;
-                            result.Result = TaskServiceOperationResult_t.TaskNameAlreadyExistsInTargetFolder;
-                        }
+                        item.ConflictState = PasteConflictState_t.SoftConflict;
+                        result.Result = TaskServiceOperationResult_t.TaskNameAlreadyExistsInTargetFolder;
+                    }
+                    else if (item.ConflictState == PasteConflictState_t.NoConflict)
+                    {
+                        // Only answered: CutCopyPasteController asks before it pastes.
                     }
                     else
                     {
@@ -720,8 +721,7 @@ namespace BelveNex.TaskService
             return string.IsNullOrEmpty(entry) ? null : entry;
         }
 
-        private static readonly Regex m_TaskFile = new Regex("^\\s*<AMTASK NAME=\"([^\"]*)\" ID=\"([^\"]*)\">\\r?\\n?(.*?)\\r?\\n?((?:<SCHEDULETRIGGER [^>]*/>\\r?\\n?)*)</AMTASK>\\s*$", RegexOptions.Singleline);
-        private static readonly Regex m_TriggerElement = new Regex("<SCHEDULETRIGGER [^>]*/>");
+        private static readonly Regex m_TaskFile = new Regex("^\\s*<AMTASK NAME=\"([^\"]*)\" ID=\"([^\"]*)\">\\r?\\n?(.*?)\\r?\\n?(?:(<SCHEDULETRIGGER [^>]*/>)\\r?\\n?)*</AMTASK>\\s*$", RegexOptions.Singleline);
 
         /// <summary>
         /// A task file: the steps, then the task's triggers (SCHEDULETRIGGER elements) a line each,
@@ -742,7 +742,7 @@ namespace BelveNex.TaskService
             name = match.Success ? new SecurityElement("n", match.Groups[1].Value).Text : null;
             id = match.Success ? match.Groups[2].Value : null;
             steps = match.Success ? match.Groups[3].Value : text;
-            triggers = m_TriggerElement.Matches(match.Success ? match.Groups[4].Value : string.Empty).Cast<Match>().Select(m => ScheduleTriggerConstruct.FromAml(m.Value)).ToList();
+            triggers = match.Groups[4].Captures.Cast<Capture>().Select(c => ScheduleTriggerConstruct.FromAml(c.Value)).ToList();
         }
         #endregion
     }
