@@ -504,14 +504,11 @@ namespace BelveNex.AMTA.Managers
             }
             finally
             {
-                if (response.Result == TaskServiceOperationResult_t.Success)
+                // A successful reply with no new messages leaves the index where it is.
+                if (response.Result == TaskServiceOperationResult_t.Success && response.Messages.Count > 0)
                 {
                     if (Connections.ContainsKey(connection.ID))
                     {
-                        // This reads the last entry with no check on the count, so it assumes a
-                        // successful reply always carries at least one message. The read runs even
-                        // when the try block failed or returned early. If Messages is empty, it
-                        // throws from inside the finally block, which no catch here handles.
                         TaskServiceMessageConstruct lastMessage = (TaskServiceMessageConstruct)response.Messages[response.Messages.Count - 1];
                         if (connection.MessagingIndex <= lastMessage.QueueItemIndex)
                         {

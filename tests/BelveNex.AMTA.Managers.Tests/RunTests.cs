@@ -50,6 +50,12 @@ namespace BelveNex.AMTA.Managers.Tests
                 Assert.StartsWith("The steps do not load", record.ErrorText);
                 Assert.Equal(record.ErrorText, error.Item2);
                 Assert.True(TestHost.WaitFor(() => changed.Any(task => task.ID == bad.ID)));
+
+                // Polls that bring nothing new leave the next poll free to bring the next run.
+                int ticks = information.Count;
+                Assert.True(TestHost.WaitFor(() => information.Count > ticks + 2));
+                s.Manager.RequestTaskRunAsync(bad.ID, string.Empty);
+                Assert.True(TestHost.WaitFor(() => messages.Count(m => m.Item1.MessageSubType == TaskServiceMessageSubType_t.Error) == 2));
             }
         }
 

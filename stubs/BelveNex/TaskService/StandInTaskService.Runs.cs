@@ -249,8 +249,7 @@ namespace BelveNex.TaskService
 
         #region Messages and error records
         /// <summary>
-        /// The queued messages from StartingIndex on; with none, one Stock message that carries the
-        /// last queue index.
+        /// The queued messages from StartingIndex on; none when nothing is new.
         /// </summary>
         internal GetMessagesResponseMessage GetMessages(GetMessagesRequestMessage request)
         {
@@ -258,8 +257,6 @@ namespace BelveNex.TaskService
             lock (m_Messages)
             {
                 messages.AddRange(m_Messages.Skip(Math.Max(0, request.StartingIndex)).ToList());
-                if (messages.Count == 0)
-                    messages.Add(new TaskServiceMessageConstruct { QueueItemIndex = m_Messages.Count - 1, TimeStamp = DateTime.UtcNow, MessageType = TaskServiceMessageType_t.Stock });
             }
             return new GetMessagesResponseMessage { Messages = messages };
         }
