@@ -454,15 +454,14 @@ namespace BelveNex.AMTA.Managers
                             }
 
                             // Updates info of tasks which just finished execution on the task list.
-                            if (finishedTaskIDs.Count > 0 && ListContent.Count > 0)
+                            if (finishedTaskIDs.Count > 0)
                             {
                                 lock (ListContent)
                                 {
                                     // The folder being shown is taken from the parent of the first
-                                    // cached list entry. That is why the check above needs
-                                    // ListContent to be non-empty, and why the read is made under
-                                    // the lock.
-                                    List<TaskServiceObjectInformationConstruct> taskList = GetFolderTasks(CurrentConnectionID, ((ObjectConstruct)ListContent[0]).ParentID, false);
+                                    // cached list entry, so ListContent is checked to be non-empty
+                                    // and read under the lock.
+                                    List<TaskServiceObjectInformationConstruct> taskList = ListContent.Count == 0 ? new List<TaskServiceObjectInformationConstruct>() : GetFolderTasks(CurrentConnectionID, ((ObjectConstruct)ListContent[0]).ParentID, false);
                                     foreach (string finishedTaskID in finishedTaskIDs)
                                     {
                                         foreach (TaskServiceObjectInformationConstruct task in taskList)
