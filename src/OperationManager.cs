@@ -309,9 +309,8 @@ namespace BelveNex.AMTA.Managers
                 lock (ListContent)
                 {
                     ListContent.Clear();
-                    // ListContent is a plain List, so concurrent Add calls from the parallel loop
-                    // are not serialized by the outer lock, which only excludes other threads
-                    // taking the same lock.
+                    // ListContent is a plain List and the outer lock does not serialize the
+                    // parallel loop's own threads, so each Add takes the list's SyncRoot.
                     Parallel.ForEach(Connections.Values, connection =>
                     {
                         if (string.IsNullOrEmpty(connection.Token))
@@ -324,7 +323,10 @@ namespace BelveNex.AMTA.Managers
                             Name = connection.HostName,
                             AutomationObjectType = ConstructType.Folder
                         };
-                        ListContent.Add(item);
+                        lock (((ICollection)ListContent).SyncRoot)
+                        {
+                            ListContent.Add(item);
+                        }
                     });
                 }
                 RaiseListRefreshed(listSelectedID, false);
