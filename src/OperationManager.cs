@@ -714,13 +714,16 @@ namespace BelveNex.AMTA.Managers
             }
             string combinedPath = Path.Combine(directory, fileName);
 
-            // A read failure leaves fileText empty and the update is still sent with empty text.
+            // A file that cannot be read is reported and no update is sent, so the task keeps its
+            // steps.
             try
             {
                 fileText = File.ReadAllText(combinedPath);
             }
-            catch
+            catch (Exception ex)
             {
+                ExceptionManager.HandleException("BelveNex Task Administrator 10", ex);
+                return;
             }
 
             RequestTaskStepsUpdateAsync(computerID, taskID, password, fileText);
