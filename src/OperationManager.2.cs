@@ -728,8 +728,7 @@ namespace BelveNex.AMTA.Managers
                         if(exportResponse.Result == TaskServiceOperationResult_t.Success)
                         {
                             // The resolution and the apply-to-remaining flag carry over between
-                            // tasks. A choice made at one conflict stays in effect for later tasks
-                            // until another prompt replaces it.
+                            // tasks, but a resolution applies only to a task whose file exists.
                             ConflictResolutionType resolutionType = default(ConflictResolutionType);
                             bool applyToRemaining = false;
 
@@ -779,7 +778,7 @@ namespace BelveNex.AMTA.Managers
                                         resolutionType = panel.ResolutionType;
                                     }
 
-                                    switch (resolutionType)
+                                    switch (File.Exists(fullPath) ? resolutionType : default(ConflictResolutionType))
                                     {
                                         case ConflictResolutionType.Cancel:
                                             return; //Don't do anything when the Cancel button is pressed.
