@@ -40,11 +40,6 @@ namespace BelveNex.AMTA.Managers.Dialog
         #endregion
 
         #region Control Event Handlers
-        private void ManagerPresentationBase_Loaded(object sender, RoutedEventArgs e)
-        {
-            ParentWindow.DialogResult = false;
-        }
-        
         /// <summary>
         /// Handles the Click event of the btnYes control.
         /// </summary>
@@ -72,6 +67,7 @@ namespace BelveNex.AMTA.Managers.Dialog
         {
             try
             {
+                ParentWindow.DialogResult = false;
                 ParentWindow.Close();
             }
             catch (Exception ex)
