@@ -49,6 +49,7 @@ namespace BelveNex.AMTA.Managers
 
         internal void InitiateMoveSameConnection(AMConnection connection, List<TaskServiceObjectInformationConstruct> cutList, string destinationFolderID)
         {
+            m_GlobalTaskConflictResolutionType = ConflictResolutionType.AskEachTime;
             m_TaskCommonPassword = string.Empty;
             m_OriginConnection = connection;
             m_OriginFolderParentID = cutList[0].ParentID;
