@@ -891,7 +891,7 @@ namespace BelveNex.AMTA.Managers
                 }
                 else
                 {
-                    HandleFolderDeletion(originalFolderID);
+                    HandleFolderCleanup(originalFolderID);
                 }
             }
             catch (Exception exception)
