@@ -231,7 +231,7 @@ namespace BelveNex.AMTA.Managers
                 {
                     HandleCutCopyAcrossConnections(childFolders, newDestFolderID, mFolder, isMove);
                 }
-                else if (isMove)
+                else if ((isMove && (newDestFolderID != null)))
                 {
                     HandleFolderDeletion(folderContruct2.ID);
                 }
@@ -836,7 +836,7 @@ namespace BelveNex.AMTA.Managers
                         {
                             HandleMoveSameConnection(folderInfos, newDestFolderID, mFolder);
                         }
-                        else
+                        else if ((newDestFolderID != null))
                         {
                             HandleFolderDeletion(cutCopyPasteConstructItem.ID);
                         }
