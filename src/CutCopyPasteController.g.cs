@@ -512,7 +512,30 @@ namespace BelveNex.AMTA.Managers
             }
             
             importTasksRequest.TaskContentsBase64Strings = new ArrayList(taskContentsBase64Strings.Values);
-            m_OperationManager.RequestTaskImportAsync(importTasksRequest);
+            //The import is waited for, since the tasks are removed from the old location only when all of them are imported...
+            ImportTasksResponseMessage importTasksResponse = m_DestinationConnection.Proxy.ImportTasks(importTasksRequest);
+            List<TaskServiceOperationResultConstruct> failedImports = new List<TaskServiceOperationResultConstruct>();
+            foreach (TaskServiceOperationResultConstruct perTaskResult in importTasksResponse.PerTaskResults)
+            {
+                if ((perTaskResult.Result != TaskServiceOperationResult_t.Success))
+                {
+                    failedImports.Add(perTaskResult);
+                }
+            }
+
+            if ((importTasksResponse.Result != TaskServiceOperationResult_t.Success))
+            {
+                m_OperationManager.HandleTaskServiceOperationResult(R.TaskServiceOperationWindowTitleTaskImport, importTasksResponse.Result);
+                return;
+            }
+
+            if ((failedImports.Count > 0))
+            {
+                m_OperationManager.HandleTaskServiceOperationResult(R.TaskServiceOperationWindowTitleTaskImport, failedImports);
+                return;
+            }
+
+            m_OperationManager.RequestFolderStructureAsync();
             
             //Once the task is imported in the new location remove the task from the old location...
             DeleteTasksRequestMessage deleteTasksRequestMessage = new DeleteTasksRequestMessage {Token = m_OriginConnection.Token};

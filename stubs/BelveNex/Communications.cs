@@ -214,6 +214,11 @@ namespace BelveNex.Communications.Client.AMTS
             return Call(request, Service.GetTriggersForTaskService);
         }
 
+        public ImportTasksResponseMessage ImportTasks(ImportTasksRequestMessage request)
+        {
+            return Call(request, Service.ImportTasks);
+        }
+
         public TaskResponseMessage ModifyTask(TaskRequestMessage request)
         {
             return Call(request, Service.ModifyTask);
