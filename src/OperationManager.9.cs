@@ -159,12 +159,9 @@ namespace BelveNex.AMTA.Managers
                     else
                     {
                         // Any result other than success or a name clash goes to the generic result
-                        // handler, and an error line is also written to the output pane for this
-                        // host.
+                        // handler.
                         HandleTaskServiceOperationResult(R.TaskServiceOperationWindowTitleFolderModify,
                             response.Result);
-                        RaiseShowOutputMessage(hostName,
-                            string.Format(R.ExceptionStringFormat, "ModifyFolderResponseAsync"), true);
                     }
                 }
             }
@@ -172,6 +169,8 @@ namespace BelveNex.AMTA.Managers
             {
                 // exception
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
+                RaiseShowOutputMessage(hostName,
+                    string.Format(R.ExceptionStringFormat, "ModifyFolderResponseAsync"), true);
             }
         }
 
