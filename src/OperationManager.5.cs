@@ -711,10 +711,10 @@ namespace BelveNex.AMTA.Managers
             {
                 return false;
             }
-            // A response is accepted only once: its message ID must still be pending and its token
-            // must belong to a live host. The ID is then removed, so a duplicate response is
-            // rejected.
-            if (!m_AsyncSentMessages.ContainsKey(responseMessage.ResponseToMessageID) || !AuthenticatedHosts.ContainsKey(responseMessage.Token))
+            // A response is accepted only once: its token must belong to a live host and its
+            // message ID must still be pending. The ID is checked and removed under the lock, so a
+            // duplicate response is rejected.
+            if (!AuthenticatedHosts.ContainsKey(responseMessage.Token))
             {
                 return false;
             }
@@ -723,7 +723,10 @@ namespace BelveNex.AMTA.Managers
             try
             {
                 Monitor.Enter(m_AsyncSentMessages, ref lockTaken);
-                m_AsyncSentMessages.Remove(responseMessage.ResponseToMessageID);
+                if (!m_AsyncSentMessages.Remove(responseMessage.ResponseToMessageID))
+                {
+                    return false;
+                }
             }
             finally
             {
