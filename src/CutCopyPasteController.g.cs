@@ -514,6 +514,12 @@ namespace BelveNex.AMTA.Managers
             importTasksRequest.TaskContentsBase64Strings = new ArrayList(taskContentsBase64Strings.Values);
             //The import is waited for, since the tasks are removed from the old location only when all of them are imported...
             ImportTasksResponseMessage importTasksResponse = m_DestinationConnection.Proxy.ImportTasks(importTasksRequest);
+            if ((importTasksResponse.Result != TaskServiceOperationResult_t.Success))
+            {
+                m_OperationManager.HandleTaskServiceOperationResult(R.TaskServiceOperationWindowTitleTaskImport, importTasksResponse.Result);
+                return;
+            }
+
             List<TaskServiceOperationResultConstruct> failedImports = new List<TaskServiceOperationResultConstruct>();
             foreach (TaskServiceOperationResultConstruct perTaskResult in importTasksResponse.PerTaskResults)
             {
@@ -521,12 +527,6 @@ namespace BelveNex.AMTA.Managers
                 {
                     failedImports.Add(perTaskResult);
                 }
-            }
-
-            if ((importTasksResponse.Result != TaskServiceOperationResult_t.Success))
-            {
-                m_OperationManager.HandleTaskServiceOperationResult(R.TaskServiceOperationWindowTitleTaskImport, importTasksResponse.Result);
-                return;
             }
 
             if ((failedImports.Count > 0))
