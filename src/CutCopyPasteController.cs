@@ -5,12 +5,10 @@ namespace BelveNex.AMTA.Managers
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Threading;
-    using BelveNex.AMTA.Managers;
     using BelveNex.AMTA.Managers.Dialog;
     using BelveNex.Constructs.v10;
     using BelveNex.Messages.WCF.AMTS;
     using BelveNex.Utilities.v10;
-    using Mahapps = MahApps.Metro.Controls;
     using BelveNex.Resources.AMTA.Managers;
     using BelveNex.AMTA.Managers.RequestInfos;
     

@@ -9,54 +9,13 @@ using AMServiceLicenseConstructs = BelveNex.Constructs.v10.Licensing;
 using AMServiceMessages = BelveNex.Messages.WCF.AMTS;
 using AMSUtilities = BelveNex.Utilities.v10;
 using AMTAResources = BelveNex.Resources.AMTA;
-using AMTAResourcesManagers = BelveNex.Resources.AMTA.Managers;
-
-#region Namespace System.Collections.Generic
-
 using System.Collections.Generic;
-
-#endregion Namespace System.Collections.Generic
-
-#region Namespace System.Diagnostics
-
 using System.Diagnostics;
-
-#endregion Namespace System.Diagnostics
-
-#region Namespace System.IO
-
 using System.IO;
-
-#endregion Namespace System.IO
-
-#region Namespace System.Linq
-
 using System.Linq;
-
-#endregion Namespace System.Linq
-
-#region Namespace System.Runtime.InteropServices
-
-
-#endregion Namespace System.Runtime.InteropServices
-
-#region Namespace System.Text
-
 using System.Text;
-
-#endregion Namespace System.Text
-
-#region Namespace System.Threading
-
 using System.Threading;
-
-#endregion Namespace System.Threading
-
-#region Namespace System.Threading.Tasks
-
 using System.Threading.Tasks;
-
-#endregion Namespace System.Threading.Tasks
 
 namespace BelveNex.AMTA.Managers
 {

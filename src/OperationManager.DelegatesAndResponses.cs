@@ -9,15 +9,14 @@ using System.Collections;
 using BelveNex.Constructs.v10;
 using BelveNex.Messages.WCF.AMTS;
 using BelveNex.Constructs.v10.Licensing;
-using Relativity = System.Windows.Forms;
-using Comunication = BelveNex.Communications.Client.AMTS;
+using BelveNex.Communications.Client.AMTS;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using R = BelveNex.Resources.AMTA.Managers.R;
 
 namespace BelveNex.AMTA.Managers
 {
-    public partial class OperationManager : Comunication.IAMTSClient
+    public partial class OperationManager : IAMTSClient
     {
         #region Delegates
 
@@ -62,7 +61,7 @@ namespace BelveNex.AMTA.Managers
 
         #region Response
 
-        #region Create Folder
+        #region Modify Folder
         /// <summary>
         /// method delegate
         /// </summary>
@@ -174,9 +173,9 @@ namespace BelveNex.AMTA.Managers
             }
         }
 
-        #endregion Create Folder
+        #endregion Modify Folder
 
-        #region Create Task
+        #region Modify Task
 
         public void ModifyTaskResponseAsync(TaskResponseMessage response)
         {
@@ -268,7 +267,7 @@ namespace BelveNex.AMTA.Managers
             }
         }
 
-        #endregion Create Task
+        #endregion Modify Task
 
         #region Move Task
 
@@ -689,7 +688,7 @@ namespace BelveNex.AMTA.Managers
 
         #endregion Stop All Running Tasks
 
-        #region Stop Stask
+        #region Stop Running Tasks
 
         public void StopRunningTasksResponseAsync(StopRunningTasksResponseMessage response)
         {
@@ -744,7 +743,7 @@ namespace BelveNex.AMTA.Managers
             }
         }
 
-        #endregion Stop Stask
+        #endregion Stop Running Tasks
 
         #region Task Password
 
@@ -920,16 +919,16 @@ namespace BelveNex.AMTA.Managers
 
         #endregion Get Trial License Key
 
-        #region Future Implementation
+        #region Get Triggers For Task Service
 
         /// <summary>
         /// The reply is accepted and nothing is done with it.
         /// </summary>
-        public void GetTriggersForTaskServiceResponseAsync(GetTriggersForTaskServiceResponseMessage Response)
+        public void GetTriggersForTaskServiceResponseAsync(GetTriggersForTaskServiceResponseMessage response)
         {
         }
 
-        #endregion Future Implementation
+        #endregion Get Triggers For Task Service
 
         #endregion Response
     }

@@ -15,10 +15,9 @@ using BelveNex.Resources.AMTA.Managers;
 
 namespace BelveNex.AMTA.Managers
 {
-    #region OperationManager
     public partial class OperationManager : IAMTSClient
     {
-        #region Known Public Methods
+        #region Public Methods
         internal void RequestCopyTasks(CopyTasksRequestMessage request)
         {
             // Requests whose token is not authenticated are dropped without notice.
@@ -769,5 +768,4 @@ namespace BelveNex.AMTA.Managers
         }
         #endregion
     }
-    #endregion
 }

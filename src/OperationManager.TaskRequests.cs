@@ -6,7 +6,6 @@ using System.ServiceModel;
 using System.Text.RegularExpressions;
 using System.Text;
 using System.Windows;
-using AMTAManagers = BelveNex.AMTA.Managers;
 
 using BelveNex.AMTA.Managers.Dialog;
 using BelveNex.Communications.Client.AMTS;
@@ -615,8 +614,7 @@ namespace BelveNex.AMTA.Managers
                             // One modal password prompt is shown per encrypted entry, in order,
                             // before anything is sent.
                             Window win = new Window() { SizeToContent = SizeToContent.WidthAndHeight };
-                            AMTAManagers.Dialog.ProtectedOperationPanel panel = new AMTAManagers.Dialog.
-                                ProtectedOperationPanel((string)importRequestMessage.TaskNames[index], 0);
+                            ProtectedOperationPanel panel = new ProtectedOperationPanel((string)importRequestMessage.TaskNames[index], 0);
                             panel.ParentWindow = win;
                             win.Content = panel;
                             bool? res = win.ShowDialog();
