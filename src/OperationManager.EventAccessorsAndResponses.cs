@@ -35,33 +35,33 @@ namespace BelveNex.AMTA.Managers
         {
             add
             {
-                SetAppCursorDelegate lcl_SetAppCursorDelegate;
-                SetAppCursorDelegate lcl_SetAppCursorDelegate2;
-                lcl_SetAppCursorDelegate = m_SetAppCursorHandler;
+                SetAppCursorDelegate current;
+                SetAppCursorDelegate snapshot;
+                current = m_SetAppCursorHandler;
                 do
                 {
-                    lcl_SetAppCursorDelegate2 = lcl_SetAppCursorDelegate;
-                    SetAppCursorDelegate lcl_SetAppCursorDelegate3 = (SetAppCursorDelegate)System.Delegate.Combine((System.Delegate)lcl_SetAppCursorDelegate2, (System.Delegate)value);
+                    snapshot = current;
+                    SetAppCursorDelegate updated = (SetAppCursorDelegate)System.Delegate.Combine(snapshot, value);
                     // CompareExchange returns the value it found; if that differs from the
                     // snapshot, another thread changed it in between and the loop tries again.
-                    lcl_SetAppCursorDelegate = System.Threading.Interlocked.CompareExchange<SetAppCursorDelegate>(ref m_SetAppCursorHandler, lcl_SetAppCursorDelegate3, lcl_SetAppCursorDelegate2);
+                    current = System.Threading.Interlocked.CompareExchange<SetAppCursorDelegate>(ref m_SetAppCursorHandler, updated, snapshot);
                 }
-                while(lcl_SetAppCursorDelegate != lcl_SetAppCursorDelegate2);
+                while(current != snapshot);
             }
             // Removal follows the same retry rule; removing a handler that was never added leaves
             // the value unchanged and ends after one pass.
             remove
             {
-                SetAppCursorDelegate lcl_SetAppCursorDelegate;
-                SetAppCursorDelegate lcl_SetAppCursorDelegate2;
-                lcl_SetAppCursorDelegate = m_SetAppCursorHandler;
+                SetAppCursorDelegate current;
+                SetAppCursorDelegate snapshot;
+                current = m_SetAppCursorHandler;
                 do
                 {
-                    lcl_SetAppCursorDelegate2 = lcl_SetAppCursorDelegate;
-                    SetAppCursorDelegate lcl_SetAppCursorDelegate3 = (SetAppCursorDelegate)System.Delegate.Remove((System.Delegate)lcl_SetAppCursorDelegate2, (System.Delegate)value);
-                    lcl_SetAppCursorDelegate = System.Threading.Interlocked.CompareExchange<SetAppCursorDelegate>(ref m_SetAppCursorHandler, lcl_SetAppCursorDelegate3, lcl_SetAppCursorDelegate2);
+                    snapshot = current;
+                    SetAppCursorDelegate updated = (SetAppCursorDelegate)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<SetAppCursorDelegate>(ref m_SetAppCursorHandler, updated, snapshot);
                 }
-                while (lcl_SetAppCursorDelegate != lcl_SetAppCursorDelegate2);
+                while (current != snapshot);
             }
         }
 
@@ -82,29 +82,29 @@ namespace BelveNex.AMTA.Managers
         {
             add
             {
-                HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate;
-                HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate2;
-                lcl_HolidayFileReceivedDelegate = m_HolidayFileReceivedHandler;
+                HolidayFileReceivedDelegate current;
+                HolidayFileReceivedDelegate snapshot;
+                current = m_HolidayFileReceivedHandler;
                 do
                 {
-                    lcl_HolidayFileReceivedDelegate2 = lcl_HolidayFileReceivedDelegate;
-                    HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate3 = (HolidayFileReceivedDelegate)System.Delegate.Combine((System.Delegate)lcl_HolidayFileReceivedDelegate2, (System.Delegate)value);
-                    lcl_HolidayFileReceivedDelegate = System.Threading.Interlocked.CompareExchange<HolidayFileReceivedDelegate>(ref m_HolidayFileReceivedHandler, lcl_HolidayFileReceivedDelegate3, lcl_HolidayFileReceivedDelegate2);
+                    snapshot = current;
+                    HolidayFileReceivedDelegate updated = (HolidayFileReceivedDelegate)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<HolidayFileReceivedDelegate>(ref m_HolidayFileReceivedHandler, updated, snapshot);
                 }
-                while(lcl_HolidayFileReceivedDelegate != lcl_HolidayFileReceivedDelegate2);
+                while(current != snapshot);
             }
             remove
             {
-                HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate;
-                HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate2;
-                lcl_HolidayFileReceivedDelegate = m_HolidayFileReceivedHandler;
+                HolidayFileReceivedDelegate current;
+                HolidayFileReceivedDelegate snapshot;
+                current = m_HolidayFileReceivedHandler;
                 do
                 {
-                    lcl_HolidayFileReceivedDelegate2 = lcl_HolidayFileReceivedDelegate;
-                    HolidayFileReceivedDelegate lcl_HolidayFileReceivedDelegate3 = (HolidayFileReceivedDelegate)System.Delegate.Remove((System.Delegate)lcl_HolidayFileReceivedDelegate2, (System.Delegate)value);
-                    lcl_HolidayFileReceivedDelegate = System.Threading.Interlocked.CompareExchange<HolidayFileReceivedDelegate>(ref m_HolidayFileReceivedHandler, lcl_HolidayFileReceivedDelegate3, lcl_HolidayFileReceivedDelegate2);
+                    snapshot = current;
+                    HolidayFileReceivedDelegate updated = (HolidayFileReceivedDelegate)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<HolidayFileReceivedDelegate>(ref m_HolidayFileReceivedHandler, updated, snapshot);
                 }
-                while (lcl_HolidayFileReceivedDelegate != lcl_HolidayFileReceivedDelegate2);
+                while (current != snapshot);
             }
         }
 
@@ -125,29 +125,29 @@ namespace BelveNex.AMTA.Managers
         {
             add
             {
-                ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate;
-                ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate2;
-                lcl_ChangeExecutedTaskPropertiesDelegate = m_ChangeExecutedTaskPropertiesHandler;
+                ChangeExecutedTaskPropertiesDelegate current;
+                ChangeExecutedTaskPropertiesDelegate snapshot;
+                current = m_ChangeExecutedTaskPropertiesHandler;
                 do
                 {
-                    lcl_ChangeExecutedTaskPropertiesDelegate2 = lcl_ChangeExecutedTaskPropertiesDelegate;
-                    ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate3 = (ChangeExecutedTaskPropertiesDelegate)System.Delegate.Combine((System.Delegate)lcl_ChangeExecutedTaskPropertiesDelegate2, (System.Delegate)value);
-                    lcl_ChangeExecutedTaskPropertiesDelegate = System.Threading.Interlocked.CompareExchange<ChangeExecutedTaskPropertiesDelegate>(ref m_ChangeExecutedTaskPropertiesHandler, lcl_ChangeExecutedTaskPropertiesDelegate3, lcl_ChangeExecutedTaskPropertiesDelegate2);
+                    snapshot = current;
+                    ChangeExecutedTaskPropertiesDelegate updated = (ChangeExecutedTaskPropertiesDelegate)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<ChangeExecutedTaskPropertiesDelegate>(ref m_ChangeExecutedTaskPropertiesHandler, updated, snapshot);
                 }
-                while(lcl_ChangeExecutedTaskPropertiesDelegate != lcl_ChangeExecutedTaskPropertiesDelegate2);
+                while(current != snapshot);
             }
             remove
             {
-                ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate;
-                ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate2;
-                lcl_ChangeExecutedTaskPropertiesDelegate = m_ChangeExecutedTaskPropertiesHandler;
+                ChangeExecutedTaskPropertiesDelegate current;
+                ChangeExecutedTaskPropertiesDelegate snapshot;
+                current = m_ChangeExecutedTaskPropertiesHandler;
                 do
                 {
-                    lcl_ChangeExecutedTaskPropertiesDelegate2 = lcl_ChangeExecutedTaskPropertiesDelegate;
-                    ChangeExecutedTaskPropertiesDelegate lcl_ChangeExecutedTaskPropertiesDelegate3 = (ChangeExecutedTaskPropertiesDelegate)System.Delegate.Remove((System.Delegate)lcl_ChangeExecutedTaskPropertiesDelegate2, (System.Delegate)value);
-                    lcl_ChangeExecutedTaskPropertiesDelegate = System.Threading.Interlocked.CompareExchange<ChangeExecutedTaskPropertiesDelegate>(ref m_ChangeExecutedTaskPropertiesHandler, lcl_ChangeExecutedTaskPropertiesDelegate3, lcl_ChangeExecutedTaskPropertiesDelegate2);
+                    snapshot = current;
+                    ChangeExecutedTaskPropertiesDelegate updated = (ChangeExecutedTaskPropertiesDelegate)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<ChangeExecutedTaskPropertiesDelegate>(ref m_ChangeExecutedTaskPropertiesHandler, updated, snapshot);
                 }
-                while (lcl_ChangeExecutedTaskPropertiesDelegate != lcl_ChangeExecutedTaskPropertiesDelegate2);
+                while (current != snapshot);
             }
         }
 
@@ -165,29 +165,29 @@ namespace BelveNex.AMTA.Managers
         {
             add
             {
-                SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate;
-                SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate2;
-                lcl_SetSystemTriggeringStateFinishedDelegate = m_SetSystemTriggeringStateFinishedHandler;
+                SetSystemTriggeringStateFinishedDelegate current;
+                SetSystemTriggeringStateFinishedDelegate snapshot;
+                current = m_SetSystemTriggeringStateFinishedHandler;
                 do
                 {
-                    lcl_SetSystemTriggeringStateFinishedDelegate2 = lcl_SetSystemTriggeringStateFinishedDelegate;
-                    SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate3 = (SetSystemTriggeringStateFinishedDelegate)System.Delegate.Combine((System.Delegate)lcl_SetSystemTriggeringStateFinishedDelegate2, (System.Delegate)value);
-                    lcl_SetSystemTriggeringStateFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetSystemTriggeringStateFinishedDelegate>(ref m_SetSystemTriggeringStateFinishedHandler, lcl_SetSystemTriggeringStateFinishedDelegate3, lcl_SetSystemTriggeringStateFinishedDelegate2);
+                    snapshot = current;
+                    SetSystemTriggeringStateFinishedDelegate updated = (SetSystemTriggeringStateFinishedDelegate)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<SetSystemTriggeringStateFinishedDelegate>(ref m_SetSystemTriggeringStateFinishedHandler, updated, snapshot);
                 }
-                while(lcl_SetSystemTriggeringStateFinishedDelegate != lcl_SetSystemTriggeringStateFinishedDelegate2);
+                while(current != snapshot);
             }
             remove
             {
-                SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate;
-                SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate2;
-                lcl_SetSystemTriggeringStateFinishedDelegate = m_SetSystemTriggeringStateFinishedHandler;
+                SetSystemTriggeringStateFinishedDelegate current;
+                SetSystemTriggeringStateFinishedDelegate snapshot;
+                current = m_SetSystemTriggeringStateFinishedHandler;
                 do
                 {
-                    lcl_SetSystemTriggeringStateFinishedDelegate2 = lcl_SetSystemTriggeringStateFinishedDelegate;
-                    SetSystemTriggeringStateFinishedDelegate lcl_SetSystemTriggeringStateFinishedDelegate3 = (SetSystemTriggeringStateFinishedDelegate)System.Delegate.Remove((System.Delegate)lcl_SetSystemTriggeringStateFinishedDelegate2, (System.Delegate)value);
-                    lcl_SetSystemTriggeringStateFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetSystemTriggeringStateFinishedDelegate>(ref m_SetSystemTriggeringStateFinishedHandler, lcl_SetSystemTriggeringStateFinishedDelegate3, lcl_SetSystemTriggeringStateFinishedDelegate2);
+                    snapshot = current;
+                    SetSystemTriggeringStateFinishedDelegate updated = (SetSystemTriggeringStateFinishedDelegate)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<SetSystemTriggeringStateFinishedDelegate>(ref m_SetSystemTriggeringStateFinishedHandler, updated, snapshot);
                 }
-                while (lcl_SetSystemTriggeringStateFinishedDelegate != lcl_SetSystemTriggeringStateFinishedDelegate2);
+                while (current != snapshot);
             }
         }
 
@@ -206,29 +206,29 @@ namespace BelveNex.AMTA.Managers
         {
             add
             {
-                ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate;
-                ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate2;
-                lcl_ShowWindowProgressCircleDelegate = m_ShowWindowProgressCircleHandler;
+                ShowWindowProgressCircleDelegate current;
+                ShowWindowProgressCircleDelegate snapshot;
+                current = m_ShowWindowProgressCircleHandler;
                 do
                 {
-                    lcl_ShowWindowProgressCircleDelegate2 = lcl_ShowWindowProgressCircleDelegate;
-                    ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate3 = (ShowWindowProgressCircleDelegate)System.Delegate.Combine((System.Delegate)lcl_ShowWindowProgressCircleDelegate2, (System.Delegate)value);
-                    lcl_ShowWindowProgressCircleDelegate = System.Threading.Interlocked.CompareExchange<ShowWindowProgressCircleDelegate>(ref m_ShowWindowProgressCircleHandler, lcl_ShowWindowProgressCircleDelegate3, lcl_ShowWindowProgressCircleDelegate2);
+                    snapshot = current;
+                    ShowWindowProgressCircleDelegate updated = (ShowWindowProgressCircleDelegate)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<ShowWindowProgressCircleDelegate>(ref m_ShowWindowProgressCircleHandler, updated, snapshot);
                 }
-                while(lcl_ShowWindowProgressCircleDelegate != lcl_ShowWindowProgressCircleDelegate2);
+                while(current != snapshot);
             }
             remove
             {
-                ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate;
-                ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate2;
-                lcl_ShowWindowProgressCircleDelegate = m_ShowWindowProgressCircleHandler;
+                ShowWindowProgressCircleDelegate current;
+                ShowWindowProgressCircleDelegate snapshot;
+                current = m_ShowWindowProgressCircleHandler;
                 do
                 {
-                    lcl_ShowWindowProgressCircleDelegate2 = lcl_ShowWindowProgressCircleDelegate;
-                    ShowWindowProgressCircleDelegate lcl_ShowWindowProgressCircleDelegate3 = (ShowWindowProgressCircleDelegate)System.Delegate.Remove((System.Delegate)lcl_ShowWindowProgressCircleDelegate2, (System.Delegate)value);
-                    lcl_ShowWindowProgressCircleDelegate = System.Threading.Interlocked.CompareExchange<ShowWindowProgressCircleDelegate>(ref m_ShowWindowProgressCircleHandler, lcl_ShowWindowProgressCircleDelegate3, lcl_ShowWindowProgressCircleDelegate2);
+                    snapshot = current;
+                    ShowWindowProgressCircleDelegate updated = (ShowWindowProgressCircleDelegate)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<ShowWindowProgressCircleDelegate>(ref m_ShowWindowProgressCircleHandler, updated, snapshot);
                 }
-                while (lcl_ShowWindowProgressCircleDelegate != lcl_ShowWindowProgressCircleDelegate2);
+                while (current != snapshot);
             }
         }
 
@@ -246,29 +246,29 @@ namespace BelveNex.AMTA.Managers
         {
             add
             {
-                SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate;
-                SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate2;
-                lcl_SetTaskServicePreferencesFinishedDelegate = m_SetTaskServicePreferencesFinishedHandler;
+                SetTaskServicePreferencesFinishedDelegate current;
+                SetTaskServicePreferencesFinishedDelegate snapshot;
+                current = m_SetTaskServicePreferencesFinishedHandler;
                 do
                 {
-                    lcl_SetTaskServicePreferencesFinishedDelegate2 = lcl_SetTaskServicePreferencesFinishedDelegate;
-                    SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate3 = (SetTaskServicePreferencesFinishedDelegate)System.Delegate.Combine((System.Delegate)lcl_SetTaskServicePreferencesFinishedDelegate2, (System.Delegate)value);
-                    lcl_SetTaskServicePreferencesFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetTaskServicePreferencesFinishedDelegate>(ref m_SetTaskServicePreferencesFinishedHandler, lcl_SetTaskServicePreferencesFinishedDelegate3, lcl_SetTaskServicePreferencesFinishedDelegate2);
+                    snapshot = current;
+                    SetTaskServicePreferencesFinishedDelegate updated = (SetTaskServicePreferencesFinishedDelegate)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<SetTaskServicePreferencesFinishedDelegate>(ref m_SetTaskServicePreferencesFinishedHandler, updated, snapshot);
                 }
-                while(lcl_SetTaskServicePreferencesFinishedDelegate != lcl_SetTaskServicePreferencesFinishedDelegate2);
+                while(current != snapshot);
             }
             remove
             {
-                SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate;
-                SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate2;
-                lcl_SetTaskServicePreferencesFinishedDelegate = m_SetTaskServicePreferencesFinishedHandler;
+                SetTaskServicePreferencesFinishedDelegate current;
+                SetTaskServicePreferencesFinishedDelegate snapshot;
+                current = m_SetTaskServicePreferencesFinishedHandler;
                 do
                 {
-                    lcl_SetTaskServicePreferencesFinishedDelegate2 = lcl_SetTaskServicePreferencesFinishedDelegate;
-                    SetTaskServicePreferencesFinishedDelegate lcl_SetTaskServicePreferencesFinishedDelegate3 = (SetTaskServicePreferencesFinishedDelegate)System.Delegate.Remove((System.Delegate)lcl_SetTaskServicePreferencesFinishedDelegate2, (System.Delegate)value);
-                    lcl_SetTaskServicePreferencesFinishedDelegate = System.Threading.Interlocked.CompareExchange<SetTaskServicePreferencesFinishedDelegate>(ref m_SetTaskServicePreferencesFinishedHandler, lcl_SetTaskServicePreferencesFinishedDelegate3, lcl_SetTaskServicePreferencesFinishedDelegate2);
+                    snapshot = current;
+                    SetTaskServicePreferencesFinishedDelegate updated = (SetTaskServicePreferencesFinishedDelegate)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<SetTaskServicePreferencesFinishedDelegate>(ref m_SetTaskServicePreferencesFinishedHandler, updated, snapshot);
                 }
-                while (lcl_SetTaskServicePreferencesFinishedDelegate != lcl_SetTaskServicePreferencesFinishedDelegate2);
+                while (current != snapshot);
             }
         }
 
@@ -286,29 +286,29 @@ namespace BelveNex.AMTA.Managers
         {
             add
             {
-                LicenseReceivedDelegate lcl_LicenseReceivedDelegate;
-                LicenseReceivedDelegate lcl_LicenseReceivedDelegate2;
-                lcl_LicenseReceivedDelegate = m_LicenseReceivedHandler;
+                LicenseReceivedDelegate current;
+                LicenseReceivedDelegate snapshot;
+                current = m_LicenseReceivedHandler;
                 do
                 {
-                    lcl_LicenseReceivedDelegate2 = lcl_LicenseReceivedDelegate;
-                    LicenseReceivedDelegate lcl_LicenseReceivedDelegate3 = (LicenseReceivedDelegate)System.Delegate.Combine((System.Delegate)lcl_LicenseReceivedDelegate2, (System.Delegate)value);
-                    lcl_LicenseReceivedDelegate = System.Threading.Interlocked.CompareExchange<LicenseReceivedDelegate>(ref m_LicenseReceivedHandler, lcl_LicenseReceivedDelegate3, lcl_LicenseReceivedDelegate2);
+                    snapshot = current;
+                    LicenseReceivedDelegate updated = (LicenseReceivedDelegate)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<LicenseReceivedDelegate>(ref m_LicenseReceivedHandler, updated, snapshot);
                 }
-                while(lcl_LicenseReceivedDelegate != lcl_LicenseReceivedDelegate2);
+                while(current != snapshot);
             }
             remove
             {
-                LicenseReceivedDelegate lcl_LicenseReceivedDelegate;
-                LicenseReceivedDelegate lcl_LicenseReceivedDelegate2;
-                lcl_LicenseReceivedDelegate = m_LicenseReceivedHandler;
+                LicenseReceivedDelegate current;
+                LicenseReceivedDelegate snapshot;
+                current = m_LicenseReceivedHandler;
                 do
                 {
-                    lcl_LicenseReceivedDelegate2 = lcl_LicenseReceivedDelegate;
-                    LicenseReceivedDelegate lcl_LicenseReceivedDelegate3 = (LicenseReceivedDelegate)System.Delegate.Remove((System.Delegate)lcl_LicenseReceivedDelegate2, (System.Delegate)value);
-                    lcl_LicenseReceivedDelegate = System.Threading.Interlocked.CompareExchange<LicenseReceivedDelegate>(ref m_LicenseReceivedHandler, lcl_LicenseReceivedDelegate3, lcl_LicenseReceivedDelegate2);
+                    snapshot = current;
+                    LicenseReceivedDelegate updated = (LicenseReceivedDelegate)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<LicenseReceivedDelegate>(ref m_LicenseReceivedHandler, updated, snapshot);
                 }
-                while(lcl_LicenseReceivedDelegate != lcl_LicenseReceivedDelegate2);
+                while(current != snapshot);
             }
         }
 
@@ -331,29 +331,29 @@ namespace BelveNex.AMTA.Managers
         {
             add
             {
-                LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate;
-                LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate2;
-                lcl_LicensingCallFailedDelegate = m_LicensingCallFailedHandler;
+                LicensingCallFailedDelegate current;
+                LicensingCallFailedDelegate snapshot;
+                current = m_LicensingCallFailedHandler;
                 do
                 {
-                    lcl_LicensingCallFailedDelegate2 = lcl_LicensingCallFailedDelegate;
-                    LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate3 = (LicensingCallFailedDelegate)System.Delegate.Combine((System.Delegate)lcl_LicensingCallFailedDelegate2, (System.Delegate)value);
-                    lcl_LicensingCallFailedDelegate = System.Threading.Interlocked.CompareExchange<LicensingCallFailedDelegate>(ref m_LicensingCallFailedHandler, lcl_LicensingCallFailedDelegate3, lcl_LicensingCallFailedDelegate2);
+                    snapshot = current;
+                    LicensingCallFailedDelegate updated = (LicensingCallFailedDelegate)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<LicensingCallFailedDelegate>(ref m_LicensingCallFailedHandler, updated, snapshot);
                 }
-                while(lcl_LicensingCallFailedDelegate != lcl_LicensingCallFailedDelegate2);
+                while(current != snapshot);
             }
             remove
             {
-                LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate;
-                LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate2;
-                lcl_LicensingCallFailedDelegate = m_LicensingCallFailedHandler;
+                LicensingCallFailedDelegate current;
+                LicensingCallFailedDelegate snapshot;
+                current = m_LicensingCallFailedHandler;
                 do
                 {
-                    lcl_LicensingCallFailedDelegate2 = lcl_LicensingCallFailedDelegate;
-                    LicensingCallFailedDelegate lcl_LicensingCallFailedDelegate3 = (LicensingCallFailedDelegate)System.Delegate.Remove((System.Delegate)lcl_LicensingCallFailedDelegate2, (System.Delegate)value);
-                    lcl_LicensingCallFailedDelegate = System.Threading.Interlocked.CompareExchange<LicensingCallFailedDelegate>(ref m_LicensingCallFailedHandler, lcl_LicensingCallFailedDelegate3, lcl_LicensingCallFailedDelegate2);
+                    snapshot = current;
+                    LicensingCallFailedDelegate updated = (LicensingCallFailedDelegate)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<LicensingCallFailedDelegate>(ref m_LicensingCallFailedHandler, updated, snapshot);
                 }
-                while (lcl_LicensingCallFailedDelegate != lcl_LicensingCallFailedDelegate2);
+                while (current != snapshot);
             }
         }
 
@@ -371,29 +371,29 @@ namespace BelveNex.AMTA.Managers
         {
             add
             {
-                TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate;
-                TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate2;
-                lcl_TrialLicenseKeyReceivedDelegate = m_TrialLicenseKeyReceivedHandler;
+                TrialLicenseKeyReceivedDelegate current;
+                TrialLicenseKeyReceivedDelegate snapshot;
+                current = m_TrialLicenseKeyReceivedHandler;
                 do
                 {
-                    lcl_TrialLicenseKeyReceivedDelegate2 = lcl_TrialLicenseKeyReceivedDelegate;
-                    TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate3 = (TrialLicenseKeyReceivedDelegate)System.Delegate.Combine((System.Delegate)lcl_TrialLicenseKeyReceivedDelegate2, (System.Delegate)value);
-                    lcl_TrialLicenseKeyReceivedDelegate = System.Threading.Interlocked.CompareExchange<TrialLicenseKeyReceivedDelegate>(ref m_TrialLicenseKeyReceivedHandler, lcl_TrialLicenseKeyReceivedDelegate3, lcl_TrialLicenseKeyReceivedDelegate2);
+                    snapshot = current;
+                    TrialLicenseKeyReceivedDelegate updated = (TrialLicenseKeyReceivedDelegate)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<TrialLicenseKeyReceivedDelegate>(ref m_TrialLicenseKeyReceivedHandler, updated, snapshot);
                 }
-                while(lcl_TrialLicenseKeyReceivedDelegate != lcl_TrialLicenseKeyReceivedDelegate2);
+                while(current != snapshot);
             }
             remove
             {
-                TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate;
-                TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate2;
-                lcl_TrialLicenseKeyReceivedDelegate = m_TrialLicenseKeyReceivedHandler;
+                TrialLicenseKeyReceivedDelegate current;
+                TrialLicenseKeyReceivedDelegate snapshot;
+                current = m_TrialLicenseKeyReceivedHandler;
                 do
                 {
-                    lcl_TrialLicenseKeyReceivedDelegate2 = lcl_TrialLicenseKeyReceivedDelegate;
-                    TrialLicenseKeyReceivedDelegate lcl_TrialLicenseKeyReceivedDelegate3 = (TrialLicenseKeyReceivedDelegate)System.Delegate.Remove((System.Delegate)lcl_TrialLicenseKeyReceivedDelegate2, (System.Delegate)value);
-                    lcl_TrialLicenseKeyReceivedDelegate = System.Threading.Interlocked.CompareExchange<TrialLicenseKeyReceivedDelegate>(ref m_TrialLicenseKeyReceivedHandler, lcl_TrialLicenseKeyReceivedDelegate3, lcl_TrialLicenseKeyReceivedDelegate2);
+                    snapshot = current;
+                    TrialLicenseKeyReceivedDelegate updated = (TrialLicenseKeyReceivedDelegate)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<TrialLicenseKeyReceivedDelegate>(ref m_TrialLicenseKeyReceivedHandler, updated, snapshot);
                 }
-                while (lcl_TrialLicenseKeyReceivedDelegate != lcl_TrialLicenseKeyReceivedDelegate2);
+                while (current != snapshot);
             }
         }
 
