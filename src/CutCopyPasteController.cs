@@ -72,7 +72,7 @@ namespace BelveNex.AMTA.Managers
             m_TaskCommonPassword = string.Empty;
             m_OriginConnection = originConnection;
             m_DestinationConnection = destinationConnection;
-            if ((originFolderID == originConnection.ID))
+            if (originFolderID == originConnection.ID)
             {
                 m_OriginFolderParentID = "{00000000-0000-0000-0000-000000000000}";
             }
@@ -99,7 +99,7 @@ namespace BelveNex.AMTA.Managers
             foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in copyList)
             {
                 TaskServiceObjectInformationConstruct copyPasteOuput = taskServiceObjectInformationConstruct;
-                if ((copyPasteOuput.PasswordProtectedWrite))
+                if (copyPasteOuput.PasswordProtectedWrite)
                 {
                     passwordReason++;
                 }
@@ -108,11 +108,11 @@ namespace BelveNex.AMTA.Managers
             foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in copyList)
             {
                 TaskServiceObjectInformationConstruct copyPasteOuput = taskServiceObjectInformationConstruct;
-                if ((copyPasteOuput.AutomationObjectType == ConstructType.Task))
+                if (copyPasteOuput.AutomationObjectType == ConstructType.Task)
                 {
                     bool? dialogResult = true;
                     string taskPassword = string.Empty;
-                    if ((copyPasteOuput.PasswordProtectedWrite))
+                    if (copyPasteOuput.PasswordProtectedWrite)
                     {
                         if (string.IsNullOrEmpty(m_TaskCommonPassword))
                         {
@@ -120,20 +120,20 @@ namespace BelveNex.AMTA.Managers
                             ProtectedOperationPanel protectedOperationEnterPasswordView = new ProtectedOperationPanel(copyPasteOuput.Name, passwordReason);
                             ManagerPresentationWindow protectedOperationWindow = new ManagerPresentationWindow(protectedOperationEnterPasswordView) {Title = R.DialogsProtectedOperationPanelWindowTitle, Owner = Application.Current.MainWindow};
                             dialogResult = protectedOperationWindow.ShowDialog();
-                            if (!(dialogResult.Value))
+                            if (!dialogResult.Value)
                             {
-                                //Ok, fuck it, we're outta here...
+                                // The prompt was cancelled, so nothing more is done.
                                 return;
                             }
                             
-                            if ((protectedOperationEnterPasswordView.IsSkip))
+                            if (protectedOperationEnterPasswordView.IsSkip)
                             {
                                 //Move to next task in loop...
                                 continue;
                             }
                             
                             taskPassword = protectedOperationEnterPasswordView.TaskPassword;
-                            if ((protectedOperationEnterPasswordView.UseSamePassword))
+                            if (protectedOperationEnterPasswordView.UseSamePassword)
                             {
                                 m_TaskCommonPassword = protectedOperationEnterPasswordView.TaskPassword;
                             }
@@ -152,12 +152,12 @@ namespace BelveNex.AMTA.Managers
                 }
             }
 
-            if ((folderThings.Count > 0))
+            if (folderThings.Count > 0)
             {
                 CutCopyFoldersAcrossServices(folderThings, destinationFolderID, mergeFolder, isMove);
             }
 
-            if ((deleteRequestnfoMap.Count > 0))
+            if (deleteRequestnfoMap.Count > 0)
             {
                 CutCopyTasksAcrossServices(deleteRequestnfoMap, copyList[0].ParentID, destinationFolderID, isMove);
             }
@@ -169,7 +169,7 @@ namespace BelveNex.AMTA.Managers
             List<TaskServiceObjectInformationConstruct> destinationFolders = m_OperationManager.GetFolderContents(m_DestinationConnection.ID, destinationFolderID);
             foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in destinationFolders)
             {
-                if ((taskServiceObjectInformationConstruct.AutomationObjectType == ConstructType.Folder))
+                if (taskServiceObjectInformationConstruct.AutomationObjectType == ConstructType.Folder)
                 {
                     destinationFolderList.Add(taskServiceObjectInformationConstruct.Name, taskServiceObjectInformationConstruct);
                 }
@@ -180,7 +180,7 @@ namespace BelveNex.AMTA.Managers
                 TaskServiceObjectInformationConstruct folderContruct2 = taskServiceObjectInformationConstruct;
                 bool mFolder = mergeFolder;
                 string newDestFolderID = string.Empty;
-                if ((mFolder && destinationFolderList.ContainsKey(folderContruct2.Name)))
+                if (mFolder && destinationFolderList.ContainsKey(folderContruct2.Name))
                 {
                     newDestFolderID = destinationFolderList[folderContruct2.Name].ID;
                 }
@@ -189,10 +189,10 @@ namespace BelveNex.AMTA.Managers
                     FolderConflictPanel folderConflictView = new FolderConflictPanel(folderContruct2.Name, m_OriginConnection.HostName, m_DestinationConnection.HostName);
                     ManagerPresentationWindow folderConflictWindow = new ManagerPresentationWindow(folderConflictView) {Title = R.FolderConflictPanelTitle, Owner = Application.Current.MainWindow};
                     folderConflictWindow.ShowDialog();
-                    if (!(folderConflictWindow.DialogResult.HasValue) || !(folderConflictWindow.DialogResult.Value))
+                    if (!folderConflictWindow.DialogResult.HasValue || !folderConflictWindow.DialogResult.Value)
                     {
                         //The User clicked the BUTTON ON THE TOP RIGHT OF THE WINDOW, keep looping through folders.
-                        if ((folderConflictView.ApplyToRemaining))
+                        if (folderConflictView.ApplyToRemaining)
                         {
                             return;
                         }
@@ -202,7 +202,7 @@ namespace BelveNex.AMTA.Managers
 
                     mFolder = true;
 
-                    if ((folderConflictView.ApplyToRemaining))
+                    if (folderConflictView.ApplyToRemaining)
                     {
                         mergeFolder = true;
                     }
@@ -225,11 +225,11 @@ namespace BelveNex.AMTA.Managers
                 }
 
                 List<TaskServiceObjectInformationConstruct> childFolders = m_OperationManager.GetFolderContents(m_OriginConnection.ID, folderContruct2.ID);
-                if (((newDestFolderID != null) && (childFolders.Count > 0)))
+                if ((newDestFolderID != null) && (childFolders.Count > 0))
                 {
                     HandleCutCopyAcrossConnections(childFolders, newDestFolderID, mFolder, isMove);
                 }
-                else if ((isMove && (newDestFolderID != null)))
+                else if (isMove && (newDestFolderID != null))
                 {
                     HandleFolderDeletion(folderContruct2.ID);
                 }
@@ -251,18 +251,18 @@ namespace BelveNex.AMTA.Managers
             {
                 ExportTasksResponseMessage responseMessage = m_OriginConnection.Proxy.ExportTasks(exportTasksRequestMessage);
                 Dictionary<string, string> taskContentsBase64StringsList = new Dictionary<string, string>();
-                if (((responseMessage.Result == TaskServiceOperationResult_t.Success)))
+                if (responseMessage.Result == TaskServiceOperationResult_t.Success)
                 {
                     foreach (TaskServiceOperationResultConstruct taskServiceOperationResultConstruct in responseMessage.PerTaskResults)
                     {
                         TaskServiceOperationResultConstruct perTaskResult = taskServiceOperationResultConstruct;
-                        if ((perTaskResult.Result == TaskServiceOperationResult_t.Success))
+                        if (perTaskResult.Result == TaskServiceOperationResult_t.Success)
                         {
                             taskContentsBase64StringsList.Add(perTaskResult.Name, perTaskResult.Text);
                         }
                     }
 
-                    if ((isMove))
+                    if (isMove)
                     {
                         MoveImportTasks(originParentFolderID, destinationFolderID, taskContentsBase64StringsList, tasks, m_GlobalTaskConflictResolutionType);
                     }
@@ -285,13 +285,13 @@ namespace BelveNex.AMTA.Managers
 
         private void CopyImportTasks(string destinationFolderID, Dictionary<string, string> taskContentsBase64Strings, ConflictResolutionType conflictResolutionType)
         {
-            if ((m_GlobalTaskConflictResolutionType != ConflictResolutionType.AskEachTime))
+            if (m_GlobalTaskConflictResolutionType != ConflictResolutionType.AskEachTime)
             {
                 conflictResolutionType = m_GlobalTaskConflictResolutionType;
             }
             
             ImportTasksRequestMessage importTasksRequest  = new ImportTasksRequestMessage{ Token = m_DestinationConnection.Token };
-            if ((m_DestinationConnection.ID == destinationFolderID))
+            if (m_DestinationConnection.ID == destinationFolderID)
             {
                 importTasksRequest.FolderID = string.Empty;
             }
@@ -334,17 +334,17 @@ namespace BelveNex.AMTA.Managers
                     {
                         foreach (TaskServiceObjectInformationConstruct construct in destinationChildren)
                         {
-                            if (((construct.AutomationObjectType == ConstructType.Task) && (name == construct.Name)))
+                            if ((construct.AutomationObjectType == ConstructType.Task) && (name == construct.Name))
                             {
                                 conflictingNames.Add(construct);
-                                if ((m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime))
+                                if (m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime)
                                 {
                                     TaskConflictPanel taskConflictView = new TaskConflictPanel(construct.Name, DateTime.MinValue);
                                     ManagerPresentationWindow taskConflictWindow = new ManagerPresentationWindow(taskConflictView) { Title = R.TaskServiceOperationWindowTitleTaskPaste, Owner = Application.Current.MainWindow };
                                     taskConflictWindow.ShowDialog();
-                                    if ((taskConflictWindow.DialogResult.HasValue && taskConflictWindow.DialogResult.Value))
+                                    if (taskConflictWindow.DialogResult.HasValue && taskConflictWindow.DialogResult.Value)
                                     {
-                                        if ((taskConflictView.ApplyToRemaining))
+                                        if (taskConflictView.ApplyToRemaining)
                                         {
                                             m_GlobalTaskConflictResolutionType = taskConflictView.ResolutionType;
                                         }
@@ -369,7 +369,7 @@ namespace BelveNex.AMTA.Managers
                         }
                     }
                     
-                    if ((m_GlobalTaskConflictResolutionType != ConflictResolutionType.AskEachTime))
+                    if (m_GlobalTaskConflictResolutionType != ConflictResolutionType.AskEachTime)
                     {
                         CopyImportTasks(destinationFolderID, taskContentsBase64Strings, m_GlobalTaskConflictResolutionType);
                         return;
@@ -384,7 +384,7 @@ namespace BelveNex.AMTA.Managers
                     break;
             }
             
-            if ((taskContentsBase64Strings.Count > 0))
+            if (taskContentsBase64Strings.Count > 0)
             {
                 importTasksRequest.TaskContentsBase64Strings = new ArrayList(taskContentsBase64Strings.Values);
                 m_OperationManager.RequestTaskImportAsync(importTasksRequest);
@@ -393,13 +393,13 @@ namespace BelveNex.AMTA.Managers
         
         private void MoveImportTasks(string originParentFolderID, string destinationFolderID, Dictionary<string, string> taskContentsBase64Strings, Dictionary<string, CutCopyInfo> tasks, ConflictResolutionType conflictResolutionType)
         {
-            if ((m_GlobalTaskConflictResolutionType != ConflictResolutionType.AskEachTime))
+            if (m_GlobalTaskConflictResolutionType != ConflictResolutionType.AskEachTime)
             {
                 conflictResolutionType = m_GlobalTaskConflictResolutionType;
             }
             
             ImportTasksRequestMessage importTasksRequest  = new ImportTasksRequestMessage{ Token = m_DestinationConnection.Token };
-            if ((m_DestinationConnection.ID == destinationFolderID))
+            if (m_DestinationConnection.ID == destinationFolderID)
             {
                 importTasksRequest.FolderID = string.Empty;
             }
@@ -442,17 +442,17 @@ namespace BelveNex.AMTA.Managers
                     {
                         foreach (TaskServiceObjectInformationConstruct construct in destinationChildren)
                         {
-                            if (((construct.AutomationObjectType == ConstructType.Task) && (name == construct.Name)))
+                            if ((construct.AutomationObjectType == ConstructType.Task) && (name == construct.Name))
                             {
                                 conflictingNames.Add(construct);
-                                if ((m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime))
+                                if (m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime)
                                 {
                                     TaskConflictPanel taskConflictView = new TaskConflictPanel(construct.Name, DateTime.MinValue);
                                     ManagerPresentationWindow taskConflictWindow = new ManagerPresentationWindow(taskConflictView) { Title = R.TaskServiceOperationWindowTitleTaskPaste, Owner = Application.Current.MainWindow };
                                     taskConflictWindow.ShowDialog();
-                                    if ((taskConflictWindow.DialogResult.HasValue && taskConflictWindow.DialogResult.Value))
+                                    if (taskConflictWindow.DialogResult.HasValue && taskConflictWindow.DialogResult.Value)
                                     {
-                                        if ((taskConflictView.ApplyToRemaining))
+                                        if (taskConflictView.ApplyToRemaining)
                                         {
                                             m_GlobalTaskConflictResolutionType = taskConflictView.ResolutionType;
                                         }
@@ -462,7 +462,7 @@ namespace BelveNex.AMTA.Managers
                                             foreach (CutCopyInfo taskInfo in tasks.Values)
                                             {
                                                 CutCopyInfo taskInfo2 = taskInfo;
-                                                if ((taskInfo2.TaskName == construct.Name))
+                                                if (taskInfo2.TaskName == construct.Name)
                                                 {
                                                     key = taskInfo2.TaskID;
                                                     break;
@@ -494,7 +494,7 @@ namespace BelveNex.AMTA.Managers
                         }
                     }
                     
-                    if ((m_GlobalTaskConflictResolutionType != ConflictResolutionType.AskEachTime))
+                    if (m_GlobalTaskConflictResolutionType != ConflictResolutionType.AskEachTime)
                     {
                         MoveImportTasks(originParentFolderID, destinationFolderID, taskContentsBase64Strings, tasks, m_GlobalTaskConflictResolutionType);
                         return;
@@ -512,7 +512,7 @@ namespace BelveNex.AMTA.Managers
             importTasksRequest.TaskContentsBase64Strings = new ArrayList(taskContentsBase64Strings.Values);
             //The import is waited for, since the tasks are removed from the old location only when all of them are imported...
             ImportTasksResponseMessage importTasksResponse = m_DestinationConnection.Proxy.ImportTasks(importTasksRequest);
-            if ((importTasksResponse.Result != TaskServiceOperationResult_t.Success))
+            if (importTasksResponse.Result != TaskServiceOperationResult_t.Success)
             {
                 m_OperationManager.HandleTaskServiceOperationResult(R.TaskServiceOperationWindowTitleTaskImport, importTasksResponse.Result);
                 return;
@@ -521,13 +521,13 @@ namespace BelveNex.AMTA.Managers
             List<TaskServiceOperationResultConstruct> failedImports = new List<TaskServiceOperationResultConstruct>();
             foreach (TaskServiceOperationResultConstruct perTaskResult in importTasksResponse.PerTaskResults)
             {
-                if ((perTaskResult.Result != TaskServiceOperationResult_t.Success))
+                if (perTaskResult.Result != TaskServiceOperationResult_t.Success)
                 {
                     failedImports.Add(perTaskResult);
                 }
             }
 
-            if ((failedImports.Count > 0))
+            if (failedImports.Count > 0)
             {
                 m_OperationManager.HandleTaskServiceOperationResult(R.TaskServiceOperationWindowTitleTaskImport, failedImports);
                 return;
@@ -569,7 +569,7 @@ namespace BelveNex.AMTA.Managers
             foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in tasksNeedDeleted)
             {
                 TaskServiceObjectInformationConstruct taskInfo = taskServiceObjectInformationConstruct;
-                if ((taskInfo.PasswordProtectedWrite))
+                if (taskInfo.PasswordProtectedWrite)
                 {
                     passwordReasonCount++;
                 }
@@ -583,7 +583,7 @@ namespace BelveNex.AMTA.Managers
                 TaskServiceObjectInformationConstruct taskInfo = taskServiceObjectInformationConstruct;
                 bool? dialogResult = true;
                 string password = string.Empty;
-                if ((taskInfo.PasswordProtectedWrite))
+                if (taskInfo.PasswordProtectedWrite)
                 {
                     if (string.IsNullOrEmpty(commonPassword))
                     {
@@ -591,13 +591,13 @@ namespace BelveNex.AMTA.Managers
                         ProtectedOperationPanel protectedOperationEnterPasswordView = new ProtectedOperationPanel(taskInfo.Name, passwordReasonCount);
                         ManagerPresentationWindow protectedOperationWindow = new ManagerPresentationWindow(protectedOperationEnterPasswordView) {Title = R.TaskServiceOperationWindowTitleTaskPaste, Owner = Application.Current.MainWindow};
                         dialogResult = protectedOperationWindow.ShowDialog();
-                        if (!(dialogResult.Value))
+                        if (!dialogResult.Value)
                         {
-                            //Ok, fuck it, we're outta here...
+                            // The prompt was cancelled, so nothing more is done.
                             return;
                         }
                         
-                        if ((protectedOperationEnterPasswordView.IsSkip))
+                        if (protectedOperationEnterPasswordView.IsSkip)
                         {
                             //Move to next task in loop...
                             continue;
@@ -605,7 +605,7 @@ namespace BelveNex.AMTA.Managers
                         
                         password = protectedOperationEnterPasswordView.TaskPassword;
 
-                        if ((protectedOperationEnterPasswordView.UseSamePassword))
+                        if (protectedOperationEnterPasswordView.UseSamePassword)
                         {
                             commonPassword = protectedOperationEnterPasswordView.TaskPassword;
                         }
@@ -621,7 +621,7 @@ namespace BelveNex.AMTA.Managers
                 managedObjectAccessRequestConstructs.Add(deleteRequestnfo);
             } 
 
-            if ((managedObjectAccessRequestConstructs.Count > 0))
+            if (managedObjectAccessRequestConstructs.Count > 0)
             {
                 m_OperationManager.DeleteTasks(m_DestinationConnection.ID, managedObjectAccessRequestConstructs, true);
             }
@@ -636,7 +636,7 @@ namespace BelveNex.AMTA.Managers
             {
                 TaskServiceObjectInformationConstruct cutPasteOuput = taskServiceObjectInformationConstruct;
                 originalFolderID = cutPasteOuput.ParentID;
-                if ((cutPasteOuput.AutomationObjectType == ConstructType.Task))
+                if (cutPasteOuput.AutomationObjectType == ConstructType.Task)
                 {
                     taskThings.Add(cutPasteOuput);
                 }
@@ -646,12 +646,12 @@ namespace BelveNex.AMTA.Managers
                 }
             }
 
-            if ((folderThings.Count > 0))
+            if (folderThings.Count > 0)
             {
                 MoveFoldersSameService(folderThings, destinationFolderID, mergeFolder);
             }
 
-            if ((taskThings.Count > 0))
+            if (taskThings.Count > 0)
             {
                 MoveTasksSameService(taskThings, originalFolderID, destinationFolderID);
             }
@@ -674,20 +674,20 @@ namespace BelveNex.AMTA.Managers
             try
             {
                 MoveTasksResponseMessage rootTasksResponseMessage = m_OriginConnection.Proxy.MoveTasks(rootTasksRequestMsg);
-                if ((rootTasksResponseMessage.Result == TaskServiceOperationResult_t.Success))
+                if (rootTasksResponseMessage.Result == TaskServiceOperationResult_t.Success)
                 {
                     List<CutCopyPasteConstruct> cutCopyPasteConstructList = new List<CutCopyPasteConstruct>();
                     foreach (CutCopyPasteConstruct cutCopyPasteConstruct1 in rootTasksResponseMessage.CutCopyObjects)
                     {
                         CutCopyPasteConstruct cutCopyPasteConstructItem = cutCopyPasteConstruct1;
-                        if ((((cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict) && (m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime))))
+                        if ((cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict) && (m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime))
                         {
                             TaskConflictPanel taskConflictView = new TaskConflictPanel(cutCopyPasteConstructItem.Name, DateTime.MinValue);
                             ManagerPresentationWindow taskConflictWindow = new ManagerPresentationWindow(taskConflictView) { Title = R.TaskServiceOperationWindowTitleTaskPaste, Owner = Application.Current.MainWindow };
                             taskConflictWindow.ShowDialog();
-                            if ((taskConflictWindow.DialogResult.HasValue && taskConflictWindow.DialogResult.Value))
+                            if (taskConflictWindow.DialogResult.HasValue && taskConflictWindow.DialogResult.Value)
                             {
-                                if ((taskConflictView.ApplyToRemaining))
+                                if (taskConflictView.ApplyToRemaining)
                                 {
                                     m_GlobalTaskConflictResolutionType = taskConflictView.ResolutionType;
 
@@ -731,7 +731,7 @@ namespace BelveNex.AMTA.Managers
                         }
                     }
 
-                    if ((cutCopyPasteConstructList.Count > 0))
+                    if (cutCopyPasteConstructList.Count > 0)
                     {
                         //Take the remaining folders and Apply this Action to Everything now...
                         MoveTaskApplyAllSameService(cutCopyPasteConstructList, originalFolderID, destinationFolderID);
@@ -769,7 +769,7 @@ namespace BelveNex.AMTA.Managers
             try
             {
                 MoveTasksResponseMessage rootTasksResponseMessage = m_OriginConnection.Proxy.MoveTasks(rootTasksRequestMsg);
-                if ((rootTasksResponseMessage.Result == TaskServiceOperationResult_t.Success))
+                if (rootTasksResponseMessage.Result == TaskServiceOperationResult_t.Success)
                 {
                     foreach (CutCopyPasteConstruct cutCopyPasteConstructItem in rootTasksResponseMessage.CutCopyObjects)
                     {
@@ -778,16 +778,16 @@ namespace BelveNex.AMTA.Managers
                         bool mFolder = mergeFolder;
                         string newDestFolderID = string.Empty;
 
-                        if ((cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict))
+                        if (cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict)
                         {
-                            if ((!mFolder))
+                            if (!mFolder)
                             {
                                 //Show Folder Conflict screen...
                                 string folderCreationDateStamp = string.Empty;
                                 foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folders)
                                 {
                                     TaskServiceObjectInformationConstruct folderInfo = taskServiceObjectInformationConstruct;
-                                    if ((folderInfo.ID == cutCopyPasteConstructItem.ID))
+                                    if (folderInfo.ID == cutCopyPasteConstructItem.ID)
                                     {
                                         folderCreationDateStamp = string.Format(R.FolderConflictPanelCreationDateFormat, folderInfo.CreatedOn.ToLocalTime());
                                         break;
@@ -796,7 +796,7 @@ namespace BelveNex.AMTA.Managers
 
                                 DateTime destCreatedOn = DateTime.Now;
                                 FolderConstruct getFolderConstruct = m_OperationManager.GetFolder(m_OriginConnection, destinationFolderID);
-                                if ((getFolderConstruct != null))
+                                if (getFolderConstruct != null)
                                 {
                                     destCreatedOn = getFolderConstruct.CreatedOn;
                                 }
@@ -805,10 +805,10 @@ namespace BelveNex.AMTA.Managers
                                 FolderConflictPanel folderConflictView = new FolderConflictPanel(cutCopyPasteConstructItem.Name, folderCreationDateStamp, destinationCreationDateStamp);
                                 ManagerPresentationWindow folderConflictWindow = new ManagerPresentationWindow(folderConflictView) {Title = R.FolderConflictPanelTitle, Owner = Application.Current.MainWindow};
                                 folderConflictWindow.ShowDialog();
-                                if ((!folderConflictWindow.DialogResult.HasValue || !folderConflictWindow.DialogResult.Value))
+                                if (!folderConflictWindow.DialogResult.HasValue || !folderConflictWindow.DialogResult.Value)
                                 {
                                     //The User clicked the BUTTON ON THE TOP RIGHT OF THE WINDOW, bounce out of here, and do not kep looping through...
-                                    if ((folderConflictView.ApplyToRemaining))
+                                    if (folderConflictView.ApplyToRemaining)
                                     {
                                         return;
                                     }
@@ -817,19 +817,19 @@ namespace BelveNex.AMTA.Managers
                                 
                                 mFolder = true;
                                 
-                                if ((folderConflictView.ApplyToRemaining))
+                                if (folderConflictView.ApplyToRemaining)
                                 {
                                     mergeFolder = true;
                                 }
                             }
 
-                            if ((mFolder))
+                            if (mFolder)
                             {
                                 folderInfos = m_OperationManager.GetFolderContents(m_OriginConnection.ID, destinationFolderID);
                                 foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folderInfos)
                                 {
                                     TaskServiceObjectInformationConstruct folderInfo = taskServiceObjectInformationConstruct;
-                                    if ((cutCopyPasteConstructItem.Name == folderInfo.Name))
+                                    if (cutCopyPasteConstructItem.Name == folderInfo.Name)
                                     {
                                         newDestFolderID = folderInfo.ID;
                                         break;
@@ -853,11 +853,11 @@ namespace BelveNex.AMTA.Managers
                         }
 
                         folderInfos = m_OperationManager.GetFolderContents(m_OriginConnection.ID, cutCopyPasteConstructItem.ID);
-                        if (((newDestFolderID != null) && (folderInfos.Count > 0)))
+                        if ((newDestFolderID != null) && (folderInfos.Count > 0))
                         {
                             HandleMoveSameConnection(folderInfos, newDestFolderID, mFolder);
                         }
-                        else if ((newDestFolderID != null))
+                        else if (newDestFolderID != null)
                         {
                             HandleFolderDeletion(cutCopyPasteConstructItem.ID);
                         }
@@ -906,7 +906,7 @@ namespace BelveNex.AMTA.Managers
             {
                 MoveTasksResponseMessage moveTasksResponseMsg = m_OriginConnection.Proxy.MoveTasks(moveTasksRequestMessage);
                 
-                if ((originalFolderID == m_OriginFolderParentID))
+                if (originalFolderID == m_OriginFolderParentID)
                 {
                     m_OperationManager.RequestFolderStructureAsync();
                 }
@@ -930,7 +930,7 @@ namespace BelveNex.AMTA.Managers
             foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in copyList)
             {
                 TaskServiceObjectInformationConstruct copyPasteInfo = taskServiceObjectInformationConstruct;
-                if ((copyPasteInfo.AutomationObjectType == ConstructType.Task))
+                if (copyPasteInfo.AutomationObjectType == ConstructType.Task)
                 {
                     taskThings.Add(copyPasteInfo);
                 }
@@ -940,12 +940,12 @@ namespace BelveNex.AMTA.Managers
                 }
             }
 
-            if ((folderThings.Count > 0))
+            if (folderThings.Count > 0)
             {
                 CopyFoldersSameService(folderThings, destinationFolderID, mergeFolder, isSameFolder);
             }
 
-            if ((taskThings.Count > 0))
+            if (taskThings.Count > 0)
             {
                 CopyTasksSameService(taskThings, destinationFolderID, isSameFolder);
             }
@@ -958,7 +958,7 @@ namespace BelveNex.AMTA.Managers
             foreach (TaskServiceObjectInformationConstruct task in tasks)
             {
                 CutCopyPasteConstruct cutCopyPasteConstructItem = new CutCopyPasteConstruct{ ID = task.ID};
-                if ((isSameFolder))
+                if (isSameFolder)
                 {
                     cutCopyPasteConstructItem.ConflictState = PasteConflictState_t.SoftConflictMakeUnique;
                 }
@@ -976,9 +976,9 @@ namespace BelveNex.AMTA.Managers
             try
             {
                 CopyTasksResponseMessage rootTasksResponseMessage = m_OriginConnection.Proxy.CopyTasks(rootTasksRequestMsg);
-                if ((rootTasksResponseMessage.Result == TaskServiceOperationResult_t.Success))
+                if (rootTasksResponseMessage.Result == TaskServiceOperationResult_t.Success)
                 {
-                    if ((isSameFolder))
+                    if (isSameFolder)
                     {
                         return;
                     }
@@ -987,14 +987,14 @@ namespace BelveNex.AMTA.Managers
                     foreach (CutCopyPasteConstruct cutCopyPasteConstruct1 in rootTasksResponseMessage.CutCopyObjects)
                     {
                         CutCopyPasteConstruct cutCopyPasteConstructItem = cutCopyPasteConstruct1;
-                        if ((((cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict) && (m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime))))
+                        if ((cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict) && (m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime))
                         {
                             TaskConflictPanel taskConflictView = new TaskConflictPanel(cutCopyPasteConstructItem.Name, DateTime.MinValue);
                             ManagerPresentationWindow taskConflictWindow = new ManagerPresentationWindow(taskConflictView) { Title = R.TaskServiceOperationWindowTitleTaskPaste, Owner = Application.Current.MainWindow };
                             taskConflictWindow.ShowDialog();
-                            if ((taskConflictWindow.DialogResult.HasValue && taskConflictWindow.DialogResult.Value))
+                            if (taskConflictWindow.DialogResult.HasValue && taskConflictWindow.DialogResult.Value)
                             {
-                                if ((taskConflictView.ApplyToRemaining))
+                                if (taskConflictView.ApplyToRemaining)
                                 {
                                     m_GlobalTaskConflictResolutionType = taskConflictView.ResolutionType;
 
@@ -1038,7 +1038,7 @@ namespace BelveNex.AMTA.Managers
                         }
                     }
 
-                    if ((cutCopyPasteConstructList.Count > 0))
+                    if (cutCopyPasteConstructList.Count > 0)
                     {
                         //Take the remaining folders and Apply this Action to Everything now...
                         CopyTaskApplyAllSameService(cutCopyPasteConstructList, destinationFolderID);
@@ -1058,7 +1058,7 @@ namespace BelveNex.AMTA.Managers
 
         private void CopyFoldersSameService(List<TaskServiceObjectInformationConstruct> folders, string destinationFolderID, bool mergeFolder, bool isSameFolder)
         {
-            if ((isSameFolder))
+            if (isSameFolder)
             {
                 /*It's going to be real weird from a UI perspective to have identical folders pasted into the same folder.
                   The UI would look like this...
@@ -1077,7 +1077,7 @@ namespace BelveNex.AMTA.Managers
                     List<string> destinationFolderList = new List<string>();
                     foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in destinationFolders)
                     {
-                        if ((taskServiceObjectInformationConstruct.AutomationObjectType == ConstructType.Folder))
+                        if (taskServiceObjectInformationConstruct.AutomationObjectType == ConstructType.Folder)
                         {
                             destinationFolderList.Add(taskServiceObjectInformationConstruct.Name);
                         }
@@ -1093,7 +1093,7 @@ namespace BelveNex.AMTA.Managers
                         FolderConstruct folder = folderConstruct;
                         FolderConstruct returnConstruct = m_OperationManager.AddFolder(m_OriginConnection.ID, folder);
 
-                        if ((returnConstruct != null))
+                        if (returnConstruct != null)
                         {
                             List<TaskServiceObjectInformationConstruct> children = m_OperationManager.GetFolderContents(m_OriginConnection.ID, cutCopyPasteInfo.ID);
                             HandleCopySameConnection(children, returnConstruct.ID, false, false);
@@ -1117,7 +1117,7 @@ namespace BelveNex.AMTA.Managers
                 try
                 {
                     CopyTasksResponseMessage rootTasksResponseMessage = m_OriginConnection.Proxy.CopyTasks(copyRequest);
-                    if ((rootTasksResponseMessage.Result == TaskServiceOperationResult_t.Success))
+                    if (rootTasksResponseMessage.Result == TaskServiceOperationResult_t.Success)
                     {
                         foreach (CutCopyPasteConstruct cutCopyPasteConstructItem in rootTasksResponseMessage.CutCopyObjects)
                         {
@@ -1125,16 +1125,16 @@ namespace BelveNex.AMTA.Managers
                             List<TaskServiceObjectInformationConstruct> folderInfos = new List<TaskServiceObjectInformationConstruct>();
                             string newDestFolderID = string.Empty;
                             
-                            if ((cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict))
+                            if (cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict)
                             {
-                                if ((!mFolder))
+                                if (!mFolder)
                                 {
                                     //Show Folder Conflict screen...
                                     string folderCreationDateStamp = string.Empty;
                                     foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folders)
                                     {
                                         TaskServiceObjectInformationConstruct folderInfo = taskServiceObjectInformationConstruct;
-                                        if ((folderInfo.ID == cutCopyPasteConstructItem.ID))
+                                        if (folderInfo.ID == cutCopyPasteConstructItem.ID)
                                         {
                                             folderCreationDateStamp = string.Format(R.FolderConflictPanelCreationDateFormat, folderInfo.CreatedOn.ToLocalTime());
                                             break;
@@ -1143,7 +1143,7 @@ namespace BelveNex.AMTA.Managers
 
                                     DateTime destCreatedOn = DateTime.Now;
                                     FolderConstruct getFolderConstruct = m_OperationManager.GetFolder(m_OriginConnection, destinationFolderID);
-                                    if ((getFolderConstruct != null))
+                                    if (getFolderConstruct != null)
                                     {
                                         destCreatedOn = getFolderConstruct.CreatedOn;
                                     }
@@ -1152,10 +1152,10 @@ namespace BelveNex.AMTA.Managers
                                     FolderConflictPanel folderConflictView = new FolderConflictPanel(cutCopyPasteConstructItem.Name, folderCreationDateStamp, destinationCreationDateStamp);
                                     ManagerPresentationWindow folderConflictWindow = new ManagerPresentationWindow(folderConflictView) {Title = R.FolderConflictPanelTitle, Owner = Application.Current.MainWindow};
                                     folderConflictWindow.ShowDialog();
-                                    if ((!folderConflictWindow.DialogResult.HasValue || !folderConflictWindow.DialogResult.Value))
+                                    if (!folderConflictWindow.DialogResult.HasValue || !folderConflictWindow.DialogResult.Value)
                                     {
                                         //The User clicked the BUTTON ON THE TOP RIGHT OF THE WINDOW, bounce out of here, and do not kep looping through...
-                                        if ((folderConflictView.ApplyToRemaining))
+                                        if (folderConflictView.ApplyToRemaining)
                                         {
                                             return;
                                         }
@@ -1171,13 +1171,13 @@ namespace BelveNex.AMTA.Managers
                                     }
                                 }
 
-                                if ((mFolder))
+                                if (mFolder)
                                 {
                                     folderInfos = m_OperationManager.GetFolderContents(m_OriginConnection.ID, destinationFolderID);
                                     foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folderInfos)
                                     {
                                         TaskServiceObjectInformationConstruct folderInfo = taskServiceObjectInformationConstruct;
-                                        if ((cutCopyPasteConstructItem.Name == folderInfo.Name))
+                                        if (cutCopyPasteConstructItem.Name == folderInfo.Name)
                                         {
                                             newDestFolderID = folderInfo.ID;
                                             break;
@@ -1193,7 +1193,7 @@ namespace BelveNex.AMTA.Managers
                                 FolderConstruct folder = folderConstruct;
                                 FolderConstruct returnConstruct = m_OperationManager.AddFolder(m_OriginConnection.ID, folder);
 
-                                if ((returnConstruct !=  null))
+                                if (returnConstruct !=  null)
                                 {
                                     newDestFolderID = returnConstruct.ID;
                                 }
@@ -1203,7 +1203,7 @@ namespace BelveNex.AMTA.Managers
                                 }
                             }
 
-                            if ((newDestFolderID != null))
+                            if (newDestFolderID != null)
                             {
                                 folderInfos = m_OperationManager.GetFolderContents(m_OriginConnection.ID, cutCopyPasteConstructItem.ID);
                                 HandleCopySameConnection(folderInfos, newDestFolderID, false, mFolder);
@@ -1251,10 +1251,10 @@ namespace BelveNex.AMTA.Managers
         
         private void HandleFolderCleanup(string folderID)
         {
-            if (!(string.IsNullOrEmpty(folderID)))
+            if (!string.IsNullOrEmpty(folderID))
             {
                 List<TaskServiceObjectInformationConstruct> folderContents = m_OperationManager.GetFolderContents(m_OriginConnection.ID, folderID);
-                if ((folderContents.Count == 0))
+                if (folderContents.Count == 0)
                 {
                     HandleFolderDeletion(folderID);
                 }
@@ -1264,14 +1264,14 @@ namespace BelveNex.AMTA.Managers
         private void HandleFolderDeletion(string folderID)
         {
             //Do NOT let us delete the computer, i.e. "{00000000-0000-0000-0000-000000000000}"
-            if ((folderID != m_OriginFolderParentID))
+            if (folderID != m_OriginFolderParentID)
             {
                 List<ManagedObjectAccessRequestConstruct> managedObjectAccessRequestConstructs = new List<ManagedObjectAccessRequestConstruct>();
                 ManagedObjectAccessRequestConstruct managedObjectAccessRequestConstruct = new ManagedObjectAccessRequestConstruct {ID = folderID, Password = string.Empty};
                 managedObjectAccessRequestConstructs.Add(managedObjectAccessRequestConstruct);
 
                 FolderConstruct folder = m_OperationManager.GetFolder(m_OriginConnection, folderID);
-                if ((folder == null)) return;
+                if (folder == null) return;
 
                 DeleteFoldersRequestMessage deleteRequestMessage = new DeleteFoldersRequestMessage {Token = m_OriginConnection.Token, FolderIdentifiers = new ArrayList()};
                 deleteRequestMessage.DeleteAssociatedTaskFile = true;
@@ -1292,7 +1292,7 @@ namespace BelveNex.AMTA.Managers
                     m_OperationManager.RaiseShowOutputMessage(currentHostName, string.Format(R.ExceptionStringFormat, "CCPC HandleFolderDeletion"), true);
                 }
 
-                if ((folder.ParentID != m_OriginFolderParentID))
+                if (folder.ParentID != m_OriginFolderParentID)
                 {
                     //This is the actual recursive call!
                     HandleFolderCleanup(folder.ParentID);
@@ -1306,7 +1306,7 @@ namespace BelveNex.AMTA.Managers
 
         private string PrepareFolderStructure(string folderID, List<string> folderStructure)
         {
-            if ((folderID != null))
+            if (folderID != null)
             {
                 List<TaskServiceObjectInformationConstruct> destinationFolders = m_OperationManager.GetFolderContents(m_DestinationConnection.ID, folderID);
                 string folderToSearchFor = folderStructure[folderStructure.Count - 1];
@@ -1316,7 +1316,7 @@ namespace BelveNex.AMTA.Managers
                 foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in destinationFolders)
                 {
                     TaskServiceObjectInformationConstruct copyPasteInfo = taskServiceObjectInformationConstruct;
-                    if ((copyPasteInfo.AutomationObjectType == ConstructType.Folder && copyPasteInfo.Name == folderToSearchFor))
+                    if (copyPasteInfo.AutomationObjectType == ConstructType.Folder && copyPasteInfo.Name == folderToSearchFor)
                     {
                         folderIDFound = copyPasteInfo.ID;
                         break;
@@ -1339,7 +1339,7 @@ namespace BelveNex.AMTA.Managers
                 }
 
                 folderStructure.RemoveAt(folderStructure.Count - 1);
-                if ((folderStructure.Count > 0))
+                if (folderStructure.Count > 0)
                 {
                     //This is the recursive call...
                     return PrepareFolderStructure(folderIDFound, folderStructure);
