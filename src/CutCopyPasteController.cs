@@ -29,7 +29,7 @@ namespace BelveNex.AMTA.Managers
         
         private string m_OriginFolderParentID;
         
-        private bool m_Runtasks;
+        private bool m_RunTasks;
         
         public CutCopyPasteController(OperationManager operationManager)
         {
@@ -61,12 +61,12 @@ namespace BelveNex.AMTA.Managers
             m_TaskCommonPassword = string.Empty;
             m_OriginConnection = originConnection;
             m_DestinationConnection = destinationConnection;
-            m_Runtasks = runtasks;
+            m_RunTasks = runtasks;
             HandleCutCopyAcrossConnections(copyList, destinationFolderID, false, false);
         }
 
 
-        internal void InitiateMoveAcrossConnections(AMConnection originConnection, AMConnection destinationConnection, List<TaskServiceObjectInformationConstruct> copyList, string originFolderID, string destinationFolderID)
+        internal void InitiateMoveAcrossConnections(AMConnection originConnection, AMConnection destinationConnection, List<TaskServiceObjectInformationConstruct> cutList, string originFolderID, string destinationFolderID)
         {
             m_GlobalTaskConflictResolutionType = ConflictResolutionType.AskEachTime;
             m_TaskCommonPassword = string.Empty;
@@ -81,7 +81,7 @@ namespace BelveNex.AMTA.Managers
                 m_OriginFolderParentID = originFolderID;
             }
 
-            HandleCutCopyAcrossConnections(copyList, destinationFolderID, false, true);
+            HandleCutCopyAcrossConnections(cutList, destinationFolderID, false, true);
         }
 
 
@@ -93,31 +93,29 @@ namespace BelveNex.AMTA.Managers
 
         private void HandleCutCopyAcrossConnections(List<TaskServiceObjectInformationConstruct> copyList, string destinationFolderID, bool mergeFolder, bool isMove)
         {
-            Dictionary<string, CutCopyInfo> deleteRequestnfoMap = new Dictionary<string, CutCopyInfo>();
-            List<TaskServiceObjectInformationConstruct> folderThings = new List<TaskServiceObjectInformationConstruct>();
-            int passwordReason = 0;
-            foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in copyList)
+            Dictionary<string, CutCopyInfo> taskInfoMap = new Dictionary<string, CutCopyInfo>();
+            List<TaskServiceObjectInformationConstruct> folders = new List<TaskServiceObjectInformationConstruct>();
+            int remainingProtectedCount = 0;
+            foreach (TaskServiceObjectInformationConstruct copyItem in copyList)
             {
-                TaskServiceObjectInformationConstruct copyPasteOuput = taskServiceObjectInformationConstruct;
-                if (copyPasteOuput.PasswordProtectedWrite)
+                if (copyItem.PasswordProtectedWrite)
                 {
-                    passwordReason++;
+                    remainingProtectedCount++;
                 }
             }
 
-            foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in copyList)
+            foreach (TaskServiceObjectInformationConstruct copyItem in copyList)
             {
-                TaskServiceObjectInformationConstruct copyPasteOuput = taskServiceObjectInformationConstruct;
-                if (copyPasteOuput.AutomationObjectType == ConstructType.Task)
+                if (copyItem.AutomationObjectType == ConstructType.Task)
                 {
                     bool? dialogResult = true;
                     string taskPassword = string.Empty;
-                    if (copyPasteOuput.PasswordProtectedWrite)
+                    if (copyItem.PasswordProtectedWrite)
                     {
                         if (string.IsNullOrEmpty(m_TaskCommonPassword))
                         {
-                            passwordReason--;
-                            ProtectedOperationPanel protectedOperationEnterPasswordView = new ProtectedOperationPanel(copyPasteOuput.Name, passwordReason);
+                            remainingProtectedCount--;
+                            ProtectedOperationPanel protectedOperationEnterPasswordView = new ProtectedOperationPanel(copyItem.Name, remainingProtectedCount);
                             ManagerPresentationWindow protectedOperationWindow = new ManagerPresentationWindow(protectedOperationEnterPasswordView) {Title = R.DialogsProtectedOperationPanelWindowTitle, Owner = Application.Current.MainWindow};
                             dialogResult = protectedOperationWindow.ShowDialog();
                             if (!dialogResult.Value)
@@ -144,22 +142,22 @@ namespace BelveNex.AMTA.Managers
                         }
                     }
 
-                    deleteRequestnfoMap.Add(copyPasteOuput.ID, new CutCopyInfo(copyPasteOuput.ID, copyPasteOuput.Name, taskPassword));
+                    taskInfoMap.Add(copyItem.ID, new CutCopyInfo(copyItem.ID, copyItem.Name, taskPassword));
                 }
                 else
                 {
-                    folderThings.Add(copyPasteOuput);
+                    folders.Add(copyItem);
                 }
             }
 
-            if (folderThings.Count > 0)
+            if (folders.Count > 0)
             {
-                CutCopyFoldersAcrossServices(folderThings, destinationFolderID, mergeFolder, isMove);
+                CutCopyFoldersAcrossServices(folders, destinationFolderID, mergeFolder, isMove);
             }
 
-            if (deleteRequestnfoMap.Count > 0)
+            if (taskInfoMap.Count > 0)
             {
-                CutCopyTasksAcrossServices(deleteRequestnfoMap, copyList[0].ParentID, destinationFolderID, isMove);
+                CutCopyTasksAcrossServices(taskInfoMap, copyList[0].ParentID, destinationFolderID, isMove);
             }
         }
 
@@ -175,18 +173,17 @@ namespace BelveNex.AMTA.Managers
                 }
             }
 
-            foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folders)
+            foreach (TaskServiceObjectInformationConstruct originFolder in folders)
             {
-                TaskServiceObjectInformationConstruct folderContruct2 = taskServiceObjectInformationConstruct;
-                bool mFolder = mergeFolder;
+                bool mergeThisFolder = mergeFolder;
                 string newDestFolderID = string.Empty;
-                if (mFolder && destinationFolderList.ContainsKey(folderContruct2.Name))
+                if (mergeThisFolder && destinationFolderList.ContainsKey(originFolder.Name))
                 {
-                    newDestFolderID = destinationFolderList[folderContruct2.Name].ID;
+                    newDestFolderID = destinationFolderList[originFolder.Name].ID;
                 }
-                else if (destinationFolderList.ContainsKey(folderContruct2.Name))
+                else if (destinationFolderList.ContainsKey(originFolder.Name))
                 {
-                    FolderConflictPanel folderConflictView = new FolderConflictPanel(folderContruct2.Name, m_OriginConnection.HostName, m_DestinationConnection.HostName);
+                    FolderConflictPanel folderConflictView = new FolderConflictPanel(originFolder.Name, m_OriginConnection.HostName, m_DestinationConnection.HostName);
                     ManagerPresentationWindow folderConflictWindow = new ManagerPresentationWindow(folderConflictView) {Title = R.FolderConflictPanelTitle, Owner = Application.Current.MainWindow};
                     folderConflictWindow.ShowDialog();
                     if (!folderConflictWindow.DialogResult.HasValue || !folderConflictWindow.DialogResult.Value)
@@ -200,23 +197,23 @@ namespace BelveNex.AMTA.Managers
                         continue;
                     }
 
-                    mFolder = true;
+                    mergeThisFolder = true;
 
                     if (folderConflictView.ApplyToRemaining)
                     {
                         mergeFolder = true;
                     }
 
-                    newDestFolderID = destinationFolderList[folderContruct2.Name].ID;
+                    newDestFolderID = destinationFolderList[originFolder.Name].ID;
                 }
                 else
                 {
-                    FolderConstruct folder = new FolderConstruct {ParentID = destinationFolderID, Name = folderContruct2.Name};
-                    FolderConstruct returnConstruct = m_OperationManager.AddFolder(m_DestinationConnection.ID, folder);
+                    FolderConstruct folder = new FolderConstruct {ParentID = destinationFolderID, Name = originFolder.Name};
+                    FolderConstruct addedFolder = m_OperationManager.AddFolder(m_DestinationConnection.ID, folder);
                     
-                    if(returnConstruct != null)
+                    if(addedFolder != null)
                     {
-                        newDestFolderID = returnConstruct.ID;
+                        newDestFolderID = addedFolder.ID;
                     }
                     else
                     {
@@ -224,14 +221,14 @@ namespace BelveNex.AMTA.Managers
                     }                                                           
                 }
 
-                List<TaskServiceObjectInformationConstruct> childFolders = m_OperationManager.GetFolderContents(m_OriginConnection.ID, folderContruct2.ID);
+                List<TaskServiceObjectInformationConstruct> childFolders = m_OperationManager.GetFolderContents(m_OriginConnection.ID, originFolder.ID);
                 if ((newDestFolderID != null) && (childFolders.Count > 0))
                 {
-                    HandleCutCopyAcrossConnections(childFolders, newDestFolderID, mFolder, isMove);
+                    HandleCutCopyAcrossConnections(childFolders, newDestFolderID, mergeThisFolder, isMove);
                 }
                 else if (isMove && (newDestFolderID != null))
                 {
-                    HandleFolderDeletion(folderContruct2.ID);
+                    HandleFolderDeletion(originFolder.ID);
                 }
             }
         }
@@ -250,25 +247,24 @@ namespace BelveNex.AMTA.Managers
             try
             {
                 ExportTasksResponseMessage responseMessage = m_OriginConnection.Proxy.ExportTasks(exportTasksRequestMessage);
-                Dictionary<string, string> taskContentsBase64StringsList = new Dictionary<string, string>();
+                Dictionary<string, string> taskContentsBase64Strings = new Dictionary<string, string>();
                 if (responseMessage.Result == TaskServiceOperationResult_t.Success)
                 {
-                    foreach (TaskServiceOperationResultConstruct taskServiceOperationResultConstruct in responseMessage.PerTaskResults)
+                    foreach (TaskServiceOperationResultConstruct perTaskResult in responseMessage.PerTaskResults)
                     {
-                        TaskServiceOperationResultConstruct perTaskResult = taskServiceOperationResultConstruct;
                         if (perTaskResult.Result == TaskServiceOperationResult_t.Success)
                         {
-                            taskContentsBase64StringsList.Add(perTaskResult.Name, perTaskResult.Text);
+                            taskContentsBase64Strings.Add(perTaskResult.Name, perTaskResult.Text);
                         }
                     }
 
                     if (isMove)
                     {
-                        MoveImportTasks(originParentFolderID, destinationFolderID, taskContentsBase64StringsList, tasks, m_GlobalTaskConflictResolutionType);
+                        MoveImportTasks(originParentFolderID, destinationFolderID, taskContentsBase64Strings, tasks, m_GlobalTaskConflictResolutionType);
                     }
                     else
                     {
-                        CopyImportTasks(destinationFolderID, taskContentsBase64StringsList, m_GlobalTaskConflictResolutionType);
+                        CopyImportTasks(destinationFolderID, taskContentsBase64Strings, m_GlobalTaskConflictResolutionType);
                     }
                 }
                 else
@@ -301,7 +297,7 @@ namespace BelveNex.AMTA.Managers
             }
 
             importTasksRequest.ImportTriggers = true;
-            importTasksRequest.RunOnImport  = m_Runtasks;
+            importTasksRequest.RunOnImport  = m_RunTasks;
             switch (conflictResolutionType)
             {
                 case ConflictResolutionType.BelveNexDefaults:
@@ -329,8 +325,8 @@ namespace BelveNex.AMTA.Managers
                     //Get contents of the destination folder...
                     List<TaskServiceObjectInformationConstruct> destinationChildren = m_OperationManager.GetFolderContents(m_DestinationConnection.ID, destinationFolderID);
                     List<TaskServiceObjectInformationConstruct> conflictingNames = new List<TaskServiceObjectInformationConstruct>();
-                    List<string> childrenNamesList = new List<string>(taskContentsBase64Strings.Keys);
-                    foreach (string name in childrenNamesList)
+                    List<string> taskNames = new List<string>(taskContentsBase64Strings.Keys);
+                    foreach (string name in taskNames)
                     {
                         foreach (TaskServiceObjectInformationConstruct construct in destinationChildren)
                         {
@@ -351,10 +347,10 @@ namespace BelveNex.AMTA.Managers
                                         else
                                         {
                                             conflictingNames = new List<TaskServiceObjectInformationConstruct>();
-                                            Dictionary<string, string> xmlText = new Dictionary<string, string>();
-                                            xmlText.Add(construct.Name, taskContentsBase64Strings[construct.Name]);
+                                            Dictionary<string, string> singleTaskContents = new Dictionary<string, string>();
+                                            singleTaskContents.Add(construct.Name, taskContentsBase64Strings[construct.Name]);
                                             taskContentsBase64Strings.Remove(construct.Name);
-                                            this.CopyImportTasks(destinationFolderID, xmlText, taskConflictView.ResolutionType);
+                                            this.CopyImportTasks(destinationFolderID, singleTaskContents, taskConflictView.ResolutionType);
                                         }
                                     }
                                     else
@@ -437,8 +433,8 @@ namespace BelveNex.AMTA.Managers
                     //Get contents of the destination folder...
                     List<TaskServiceObjectInformationConstruct> destinationChildren = m_OperationManager.GetFolderContents(m_DestinationConnection.ID, destinationFolderID);
                     List<TaskServiceObjectInformationConstruct> conflictingNames = new List<TaskServiceObjectInformationConstruct>();
-                    List<string> childrenNamesList = new List<string>(taskContentsBase64Strings.Keys);
-                    foreach (string name in childrenNamesList)
+                    List<string> taskNames = new List<string>(taskContentsBase64Strings.Keys);
+                    foreach (string name in taskNames)
                     {
                         foreach (TaskServiceObjectInformationConstruct construct in destinationChildren)
                         {
@@ -461,10 +457,9 @@ namespace BelveNex.AMTA.Managers
                                             string key = string.Empty;
                                             foreach (CutCopyInfo taskInfo in tasks.Values)
                                             {
-                                                CutCopyInfo taskInfo2 = taskInfo;
-                                                if (taskInfo2.TaskName == construct.Name)
+                                                if (taskInfo.TaskName == construct.Name)
                                                 {
-                                                    key = taskInfo2.TaskID;
+                                                    key = taskInfo.TaskID;
                                                     break;
                                                 }
                                             }
@@ -472,13 +467,13 @@ namespace BelveNex.AMTA.Managers
                                             if (tasks.ContainsKey(key))
                                             {
                                                 conflictingNames = new List<TaskServiceObjectInformationConstruct>();
-                                                Dictionary<string, string> xmlText = new Dictionary<string, string>();
-                                                xmlText.Add(construct.Name, taskContentsBase64Strings[construct.Name]);
-                                                Dictionary<string, CutCopyInfo> deleteRequestnfoMap = new Dictionary<string, CutCopyInfo>();
-                                                deleteRequestnfoMap.Add(key, tasks[key]);
+                                                Dictionary<string, string> singleTaskContents = new Dictionary<string, string>();
+                                                singleTaskContents.Add(construct.Name, taskContentsBase64Strings[construct.Name]);
+                                                Dictionary<string, CutCopyInfo> taskInfoMap = new Dictionary<string, CutCopyInfo>();
+                                                taskInfoMap.Add(key, tasks[key]);
                                                 taskContentsBase64Strings.Remove(construct.Name);
                                                 tasks.Remove(key);
-                                                this.MoveImportTasks(originParentFolderID, destinationFolderID, xmlText, deleteRequestnfoMap, taskConflictView.ResolutionType);
+                                                this.MoveImportTasks(originParentFolderID, destinationFolderID, singleTaskContents, taskInfoMap, taskConflictView.ResolutionType);
                                             }
                                         }
                                     }
@@ -541,8 +536,7 @@ namespace BelveNex.AMTA.Managers
             deleteTasksRequestMessage.TaskIdentifiers = new ArrayList();
             foreach (KeyValuePair<string,CutCopyInfo> kvp in tasks)
             {
-                CutCopyInfo taskInfo = kvp.Value;
-                deleteTasksRequestMessage.TaskIdentifiers.Add(taskInfo.ManagedObjectAccessRequestConstruct);
+                deleteTasksRequestMessage.TaskIdentifiers.Add(kvp.Value.ManagedObjectAccessRequestConstruct);
             }
 
             //Prepare for possible exception!
@@ -565,30 +559,28 @@ namespace BelveNex.AMTA.Managers
         {
             List<ManagedObjectAccessRequestConstruct> managedObjectAccessRequestConstructs = new List<ManagedObjectAccessRequestConstruct>();
 
-            int passwordReasonCount = 0;
-            foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in tasksNeedDeleted)
+            int remainingProtectedCount = 0;
+            foreach (TaskServiceObjectInformationConstruct taskInfo in tasksNeedDeleted)
             {
-                TaskServiceObjectInformationConstruct taskInfo = taskServiceObjectInformationConstruct;
                 if (taskInfo.PasswordProtectedWrite)
                 {
-                    passwordReasonCount++;
+                    remainingProtectedCount++;
                 }
             }
             
             //We've got to iterate through this list a couple of times.
             //First, we'll ask for a password if it's required.  However, if they hit cancel then we'll just abort this whole process...
             string commonPassword = string.Empty;
-            foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in tasksNeedDeleted)
+            foreach (TaskServiceObjectInformationConstruct taskInfo in tasksNeedDeleted)
             {
-                TaskServiceObjectInformationConstruct taskInfo = taskServiceObjectInformationConstruct;
                 bool? dialogResult = true;
                 string password = string.Empty;
                 if (taskInfo.PasswordProtectedWrite)
                 {
                     if (string.IsNullOrEmpty(commonPassword))
                     {
-                        passwordReasonCount--;
-                        ProtectedOperationPanel protectedOperationEnterPasswordView = new ProtectedOperationPanel(taskInfo.Name, passwordReasonCount);
+                        remainingProtectedCount--;
+                        ProtectedOperationPanel protectedOperationEnterPasswordView = new ProtectedOperationPanel(taskInfo.Name, remainingProtectedCount);
                         ManagerPresentationWindow protectedOperationWindow = new ManagerPresentationWindow(protectedOperationEnterPasswordView) {Title = R.TaskServiceOperationWindowTitleTaskPaste, Owner = Application.Current.MainWindow};
                         dialogResult = protectedOperationWindow.ShowDialog();
                         if (!dialogResult.Value)
@@ -616,9 +608,9 @@ namespace BelveNex.AMTA.Managers
                     }
                 }
             
-                ManagedObjectAccessRequestConstruct deleteRequestnfo = new ManagedObjectAccessRequestConstruct {ID = taskInfo.ID, Password = password };
+                ManagedObjectAccessRequestConstruct deleteRequest = new ManagedObjectAccessRequestConstruct {ID = taskInfo.ID, Password = password };
 
-                managedObjectAccessRequestConstructs.Add(deleteRequestnfo);
+                managedObjectAccessRequestConstructs.Add(deleteRequest);
             } 
 
             if (managedObjectAccessRequestConstructs.Count > 0)
@@ -629,31 +621,30 @@ namespace BelveNex.AMTA.Managers
 
         private void HandleMoveSameConnection(List<TaskServiceObjectInformationConstruct> cutList, string destinationFolderID, bool mergeFolder)
         {
-            List<TaskServiceObjectInformationConstruct> folderThings = new List<TaskServiceObjectInformationConstruct>();
-            List<TaskServiceObjectInformationConstruct> taskThings = new List<TaskServiceObjectInformationConstruct>();
+            List<TaskServiceObjectInformationConstruct> folders = new List<TaskServiceObjectInformationConstruct>();
+            List<TaskServiceObjectInformationConstruct> tasks = new List<TaskServiceObjectInformationConstruct>();
             string originalFolderID = string.Empty;
-            foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in cutList)
+            foreach (TaskServiceObjectInformationConstruct cutItem in cutList)
             {
-                TaskServiceObjectInformationConstruct cutPasteOuput = taskServiceObjectInformationConstruct;
-                originalFolderID = cutPasteOuput.ParentID;
-                if (cutPasteOuput.AutomationObjectType == ConstructType.Task)
+                originalFolderID = cutItem.ParentID;
+                if (cutItem.AutomationObjectType == ConstructType.Task)
                 {
-                    taskThings.Add(cutPasteOuput);
+                    tasks.Add(cutItem);
                 }
                 else
                 {
-                    folderThings.Add(cutPasteOuput);
+                    folders.Add(cutItem);
                 }
             }
 
-            if (folderThings.Count > 0)
+            if (folders.Count > 0)
             {
-                MoveFoldersSameService(folderThings, destinationFolderID, mergeFolder);
+                MoveFoldersSameService(folders, destinationFolderID, mergeFolder);
             }
 
-            if (taskThings.Count > 0)
+            if (tasks.Count > 0)
             {
-                MoveTasksSameService(taskThings, originalFolderID, destinationFolderID);
+                MoveTasksSameService(tasks, originalFolderID, destinationFolderID);
             }
         }
 
@@ -677,9 +668,8 @@ namespace BelveNex.AMTA.Managers
                 if (rootTasksResponseMessage.Result == TaskServiceOperationResult_t.Success)
                 {
                     List<CutCopyPasteConstruct> cutCopyPasteConstructList = new List<CutCopyPasteConstruct>();
-                    foreach (CutCopyPasteConstruct cutCopyPasteConstruct1 in rootTasksResponseMessage.CutCopyObjects)
+                    foreach (CutCopyPasteConstruct cutCopyPasteConstructItem in rootTasksResponseMessage.CutCopyObjects)
                     {
-                        CutCopyPasteConstruct cutCopyPasteConstructItem = cutCopyPasteConstruct1;
                         if ((cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict) && (m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime))
                         {
                             TaskConflictPanel taskConflictView = new TaskConflictPanel(cutCopyPasteConstructItem.Name, DateTime.MinValue);
@@ -757,9 +747,9 @@ namespace BelveNex.AMTA.Managers
         {
             MoveTasksRequestMessage rootTasksRequestMsg  = new MoveTasksRequestMessage{ Token = m_OriginConnection.Token, DestinationFolderID = destinationFolderID };
             rootTasksRequestMsg.CutCopyObjects = new ArrayList();
-            foreach (TaskServiceObjectInformationConstruct taskInfo in folders)
+            foreach (TaskServiceObjectInformationConstruct folderInfo in folders)
             {
-                CutCopyPasteConstruct cutCopyPasteConstructItem = new CutCopyPasteConstruct{ ID = taskInfo.ID, ConflictState = PasteConflictState_t.NoConflict};
+                CutCopyPasteConstruct cutCopyPasteConstructItem = new CutCopyPasteConstruct{ ID = folderInfo.ID, ConflictState = PasteConflictState_t.NoConflict};
                 rootTasksRequestMsg.CutCopyObjects.Add(cutCopyPasteConstructItem);
             }
 
@@ -775,18 +765,17 @@ namespace BelveNex.AMTA.Managers
                     {
                         List<TaskServiceObjectInformationConstruct> folderInfos = new List<TaskServiceObjectInformationConstruct>();
                         
-                        bool mFolder = mergeFolder;
+                        bool mergeThisFolder = mergeFolder;
                         string newDestFolderID = string.Empty;
 
                         if (cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict)
                         {
-                            if (!mFolder)
+                            if (!mergeThisFolder)
                             {
                                 //Show Folder Conflict screen...
                                 string folderCreationDateStamp = string.Empty;
-                                foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folders)
+                                foreach (TaskServiceObjectInformationConstruct folderInfo in folders)
                                 {
-                                    TaskServiceObjectInformationConstruct folderInfo = taskServiceObjectInformationConstruct;
                                     if (folderInfo.ID == cutCopyPasteConstructItem.ID)
                                     {
                                         folderCreationDateStamp = string.Format(R.FolderConflictPanelCreationDateFormat, folderInfo.CreatedOn.ToLocalTime());
@@ -795,10 +784,10 @@ namespace BelveNex.AMTA.Managers
                                 }
 
                                 DateTime destCreatedOn = DateTime.Now;
-                                FolderConstruct getFolderConstruct = m_OperationManager.GetFolder(m_OriginConnection, destinationFolderID);
-                                if (getFolderConstruct != null)
+                                FolderConstruct destinationFolder = m_OperationManager.GetFolder(m_OriginConnection, destinationFolderID);
+                                if (destinationFolder != null)
                                 {
-                                    destCreatedOn = getFolderConstruct.CreatedOn;
+                                    destCreatedOn = destinationFolder.CreatedOn;
                                 }
 
                                 string destinationCreationDateStamp = string.Format(R.FolderConflictPanelCreationDateFormat, destCreatedOn.ToLocalTime());
@@ -815,7 +804,7 @@ namespace BelveNex.AMTA.Managers
                                     continue;
                                 }
                                 
-                                mFolder = true;
+                                mergeThisFolder = true;
                                 
                                 if (folderConflictView.ApplyToRemaining)
                                 {
@@ -823,12 +812,11 @@ namespace BelveNex.AMTA.Managers
                                 }
                             }
 
-                            if (mFolder)
+                            if (mergeThisFolder)
                             {
                                 folderInfos = m_OperationManager.GetFolderContents(m_OriginConnection.ID, destinationFolderID);
-                                foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folderInfos)
+                                foreach (TaskServiceObjectInformationConstruct folderInfo in folderInfos)
                                 {
-                                    TaskServiceObjectInformationConstruct folderInfo = taskServiceObjectInformationConstruct;
                                     if (cutCopyPasteConstructItem.Name == folderInfo.Name)
                                     {
                                         newDestFolderID = folderInfo.ID;
@@ -840,11 +828,11 @@ namespace BelveNex.AMTA.Managers
                         else
                         {
                             FolderConstruct folder = new FolderConstruct {ParentID = destinationFolderID, Name = cutCopyPasteConstructItem.Name};
-                            FolderConstruct returnConstruct = m_OperationManager.AddFolder(m_OriginConnection.ID, folder);
+                            FolderConstruct addedFolder = m_OperationManager.AddFolder(m_OriginConnection.ID, folder);
 
-                            if(returnConstruct != null)
+                            if(addedFolder != null)
                             {
-                                newDestFolderID = returnConstruct.ID;
+                                newDestFolderID = addedFolder.ID;
                             }
                             else
                             {
@@ -855,7 +843,7 @@ namespace BelveNex.AMTA.Managers
                         folderInfos = m_OperationManager.GetFolderContents(m_OriginConnection.ID, cutCopyPasteConstructItem.ID);
                         if ((newDestFolderID != null) && (folderInfos.Count > 0))
                         {
-                            HandleMoveSameConnection(folderInfos, newDestFolderID, mFolder);
+                            HandleMoveSameConnection(folderInfos, newDestFolderID, mergeThisFolder);
                         }
                         else if (newDestFolderID != null)
                         {
@@ -924,30 +912,29 @@ namespace BelveNex.AMTA.Managers
 
         private void HandleCopySameConnection(List<TaskServiceObjectInformationConstruct> copyList, string destinationFolderID, bool isSameFolder, bool mergeFolder)
         {
-            List<TaskServiceObjectInformationConstruct> folderThings = new List<TaskServiceObjectInformationConstruct>();
-            List<TaskServiceObjectInformationConstruct> taskThings = new List<TaskServiceObjectInformationConstruct>();
+            List<TaskServiceObjectInformationConstruct> folders = new List<TaskServiceObjectInformationConstruct>();
+            List<TaskServiceObjectInformationConstruct> tasks = new List<TaskServiceObjectInformationConstruct>();
             
-            foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in copyList)
+            foreach (TaskServiceObjectInformationConstruct copyPasteInfo in copyList)
             {
-                TaskServiceObjectInformationConstruct copyPasteInfo = taskServiceObjectInformationConstruct;
                 if (copyPasteInfo.AutomationObjectType == ConstructType.Task)
                 {
-                    taskThings.Add(copyPasteInfo);
+                    tasks.Add(copyPasteInfo);
                 }
                 else
                 {
-                    folderThings.Add(copyPasteInfo);
+                    folders.Add(copyPasteInfo);
                 }
             }
 
-            if (folderThings.Count > 0)
+            if (folders.Count > 0)
             {
-                CopyFoldersSameService(folderThings, destinationFolderID, mergeFolder, isSameFolder);
+                CopyFoldersSameService(folders, destinationFolderID, mergeFolder, isSameFolder);
             }
 
-            if (taskThings.Count > 0)
+            if (tasks.Count > 0)
             {
-                CopyTasksSameService(taskThings, destinationFolderID, isSameFolder);
+                CopyTasksSameService(tasks, destinationFolderID, isSameFolder);
             }
         }
         
@@ -984,9 +971,8 @@ namespace BelveNex.AMTA.Managers
                     }
                     
                     List<CutCopyPasteConstruct> cutCopyPasteConstructList = new List<CutCopyPasteConstruct>();
-                    foreach (CutCopyPasteConstruct cutCopyPasteConstruct1 in rootTasksResponseMessage.CutCopyObjects)
+                    foreach (CutCopyPasteConstruct cutCopyPasteConstructItem in rootTasksResponseMessage.CutCopyObjects)
                     {
-                        CutCopyPasteConstruct cutCopyPasteConstructItem = cutCopyPasteConstruct1;
                         if ((cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict) && (m_GlobalTaskConflictResolutionType == ConflictResolutionType.AskEachTime))
                         {
                             TaskConflictPanel taskConflictView = new TaskConflictPanel(cutCopyPasteConstructItem.Name, DateTime.MinValue);
@@ -1083,20 +1069,18 @@ namespace BelveNex.AMTA.Managers
                         }
                     }
 
-                    foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folders)
+                    foreach (TaskServiceObjectInformationConstruct cutCopyPasteInfo in folders)
                     {
-                        TaskServiceObjectInformationConstruct cutCopyPasteInfo = taskServiceObjectInformationConstruct;
                         
                         FolderConstruct folderConstruct = new FolderConstruct();
                         folderConstruct.ParentID = destinationFolderID;
                         folderConstruct.Name = cutCopyPasteInfo.Name;
-                        FolderConstruct folder = folderConstruct;
-                        FolderConstruct returnConstruct = m_OperationManager.AddFolder(m_OriginConnection.ID, folder);
+                        FolderConstruct addedFolder = m_OperationManager.AddFolder(m_OriginConnection.ID, folderConstruct);
 
-                        if (returnConstruct != null)
+                        if (addedFolder != null)
                         {
                             List<TaskServiceObjectInformationConstruct> children = m_OperationManager.GetFolderContents(m_OriginConnection.ID, cutCopyPasteInfo.ID);
-                            HandleCopySameConnection(children, returnConstruct.ID, false, false);
+                            HandleCopySameConnection(children, addedFolder.ID, false, false);
                         }
                     }
                 }
@@ -1105,9 +1089,9 @@ namespace BelveNex.AMTA.Managers
             {
                 CopyTasksRequestMessage copyRequest  = new CopyTasksRequestMessage{ Token = m_OriginConnection.Token, DestinationFolderID = destinationFolderID };
                 copyRequest.CutCopyObjects = new ArrayList();
-                foreach (TaskServiceObjectInformationConstruct taskInfo in folders)
+                foreach (TaskServiceObjectInformationConstruct folderInfo in folders)
                 {
-                    CutCopyPasteConstruct cutCopyPasteConstructItem = new CutCopyPasteConstruct{ ID = taskInfo.ID, ConflictState = PasteConflictState_t.NoConflict};
+                    CutCopyPasteConstruct cutCopyPasteConstructItem = new CutCopyPasteConstruct{ ID = folderInfo.ID, ConflictState = PasteConflictState_t.NoConflict};
                     copyRequest.CutCopyObjects.Add(cutCopyPasteConstructItem);
                 }
 
@@ -1121,19 +1105,18 @@ namespace BelveNex.AMTA.Managers
                     {
                         foreach (CutCopyPasteConstruct cutCopyPasteConstructItem in rootTasksResponseMessage.CutCopyObjects)
                         {
-                            bool mFolder = mergeFolder;
+                            bool mergeThisFolder = mergeFolder;
                             List<TaskServiceObjectInformationConstruct> folderInfos = new List<TaskServiceObjectInformationConstruct>();
                             string newDestFolderID = string.Empty;
                             
                             if (cutCopyPasteConstructItem.ConflictState == PasteConflictState_t.SoftConflict)
                             {
-                                if (!mFolder)
+                                if (!mergeThisFolder)
                                 {
                                     //Show Folder Conflict screen...
                                     string folderCreationDateStamp = string.Empty;
-                                    foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folders)
+                                    foreach (TaskServiceObjectInformationConstruct folderInfo in folders)
                                     {
-                                        TaskServiceObjectInformationConstruct folderInfo = taskServiceObjectInformationConstruct;
                                         if (folderInfo.ID == cutCopyPasteConstructItem.ID)
                                         {
                                             folderCreationDateStamp = string.Format(R.FolderConflictPanelCreationDateFormat, folderInfo.CreatedOn.ToLocalTime());
@@ -1142,10 +1125,10 @@ namespace BelveNex.AMTA.Managers
                                     }
 
                                     DateTime destCreatedOn = DateTime.Now;
-                                    FolderConstruct getFolderConstruct = m_OperationManager.GetFolder(m_OriginConnection, destinationFolderID);
-                                    if (getFolderConstruct != null)
+                                    FolderConstruct destinationFolder = m_OperationManager.GetFolder(m_OriginConnection, destinationFolderID);
+                                    if (destinationFolder != null)
                                     {
-                                        destCreatedOn = getFolderConstruct.CreatedOn;
+                                        destCreatedOn = destinationFolder.CreatedOn;
                                     }
 
                                     string destinationCreationDateStamp = string.Format(R.FolderConflictPanelCreationDateFormat, destCreatedOn.ToLocalTime());
@@ -1163,7 +1146,7 @@ namespace BelveNex.AMTA.Managers
                                         continue;
                                     }
 
-                                    mFolder = true;
+                                    mergeThisFolder = true;
 
                                     if (folderConflictView.ApplyToRemaining)
                                     {
@@ -1171,12 +1154,11 @@ namespace BelveNex.AMTA.Managers
                                     }
                                 }
 
-                                if (mFolder)
+                                if (mergeThisFolder)
                                 {
                                     folderInfos = m_OperationManager.GetFolderContents(m_OriginConnection.ID, destinationFolderID);
-                                    foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in folderInfos)
+                                    foreach (TaskServiceObjectInformationConstruct folderInfo in folderInfos)
                                     {
-                                        TaskServiceObjectInformationConstruct folderInfo = taskServiceObjectInformationConstruct;
                                         if (cutCopyPasteConstructItem.Name == folderInfo.Name)
                                         {
                                             newDestFolderID = folderInfo.ID;
@@ -1190,12 +1172,11 @@ namespace BelveNex.AMTA.Managers
                                 FolderConstruct folderConstruct = new FolderConstruct();
                                 folderConstruct.ParentID = destinationFolderID;
                                 folderConstruct.Name = cutCopyPasteConstructItem.Name;
-                                FolderConstruct folder = folderConstruct;
-                                FolderConstruct returnConstruct = m_OperationManager.AddFolder(m_OriginConnection.ID, folder);
+                                FolderConstruct addedFolder = m_OperationManager.AddFolder(m_OriginConnection.ID, folderConstruct);
 
-                                if (returnConstruct !=  null)
+                                if (addedFolder !=  null)
                                 {
-                                    newDestFolderID = returnConstruct.ID;
+                                    newDestFolderID = addedFolder.ID;
                                 }
                                 else
                                 {
@@ -1206,7 +1187,7 @@ namespace BelveNex.AMTA.Managers
                             if (newDestFolderID != null)
                             {
                                 folderInfos = m_OperationManager.GetFolderContents(m_OriginConnection.ID, cutCopyPasteConstructItem.ID);
-                                HandleCopySameConnection(folderInfos, newDestFolderID, false, mFolder);
+                                HandleCopySameConnection(folderInfos, newDestFolderID, false, mergeThisFolder);
                             }
                         }
                     }
@@ -1313,9 +1294,8 @@ namespace BelveNex.AMTA.Managers
 
                 string folderIDFound = string.Empty;
                 
-                foreach (TaskServiceObjectInformationConstruct taskServiceObjectInformationConstruct in destinationFolders)
+                foreach (TaskServiceObjectInformationConstruct copyPasteInfo in destinationFolders)
                 {
-                    TaskServiceObjectInformationConstruct copyPasteInfo = taskServiceObjectInformationConstruct;
                     if (copyPasteInfo.AutomationObjectType == ConstructType.Folder && copyPasteInfo.Name == folderToSearchFor)
                     {
                         folderIDFound = copyPasteInfo.ID;
@@ -1326,11 +1306,11 @@ namespace BelveNex.AMTA.Managers
                 if (string.IsNullOrEmpty(folderIDFound))
                 {
                     FolderConstruct folder = new FolderConstruct {ParentID = folderID, Name = folderToSearchFor};
-                    FolderConstruct returnConstruct = m_OperationManager.AddFolder(m_DestinationConnection.ID, folder);
+                    FolderConstruct addedFolder = m_OperationManager.AddFolder(m_DestinationConnection.ID, folder);
 
-                    if (returnConstruct != null)
+                    if (addedFolder != null)
                     {
-                        folderIDFound = returnConstruct.ID;
+                        folderIDFound = addedFolder.ID;
                     }
                     else
                     {
