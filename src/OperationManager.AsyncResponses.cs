@@ -20,7 +20,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void ExportTasksResponseAsync(ExportTasksResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             // Receives the response asynchronously from a call to "ExportTasksAsync".
             try
@@ -28,7 +28,7 @@ namespace BelveNex.AMTA.Managers
                 // Gets the host name of the sender.
                 if (AuthenticatedHosts.ContainsKey(response.Token))
                 {
-                    sourceInfo = Connections[AuthenticatedHosts[response.Token]].HostName;
+                    hostName = Connections[AuthenticatedHosts[response.Token]].HostName;
                 }
 
                 // Determines if the response is valid.
@@ -71,7 +71,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "ExportTasksResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "ExportTasksResponseAsync"), true);
             }
         }
 
@@ -81,7 +81,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetEventsResponseAsync(GetEventsResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             // Receives the response asynchronously from a call to "GetLogRecordsAsync".
             try
@@ -89,7 +89,7 @@ namespace BelveNex.AMTA.Managers
                 // Gets the host name of the sender.
                 if (AuthenticatedHosts.ContainsKey(response.Token))
                 {
-                    sourceInfo = Connections[AuthenticatedHosts[response.Token]].HostName;
+                    hostName = Connections[AuthenticatedHosts[response.Token]].HostName;
                 }
 
                 // Determines if the response is valid.
@@ -109,11 +109,11 @@ namespace BelveNex.AMTA.Managers
                         if (response.Events.Count > 0)
                         {
                             // this is a sanity check - the assumption is that the query data will not contain multiple log types - but rather single types such as Audit or System - etc...
-                            TaskServiceEventConstruct aTaskServiceEventConstruct = (TaskServiceEventConstruct)response.Events[0];
+                            TaskServiceEventConstruct firstEvent = (TaskServiceEventConstruct)response.Events[0];
                             // Only the first event's type decides which UI event receives the
                             // whole batch. A mixed batch would be sent entirely to that type's
                             // handler. Queue events are dropped.
-                            switch (aTaskServiceEventConstruct.Type)
+                            switch (firstEvent.Type)
                             {
                                 case TaskServiceEventLogType_t.Audit:
                                         RaiseAuditEventsReceived(AuthenticatedHosts[response.Token], response.Events);
@@ -155,7 +155,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetEventsResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetEventsResponseAsync"), true);
             }
         }
 
@@ -165,7 +165,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetFolderContentsResponseAsync(GetFolderContentsResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             // Receives the response asynchronously from a call to "GetFolderContentsAsync".
             try
@@ -173,7 +173,7 @@ namespace BelveNex.AMTA.Managers
                 // Gets the host name of the sender.
                 if (AuthenticatedHosts.ContainsKey(response.Token))
                 {
-                    sourceInfo = Connections[AuthenticatedHosts[response.Token]].HostName;
+                    hostName = Connections[AuthenticatedHosts[response.Token]].HostName;
                 }
 
                 // Determines if the response is valid.
@@ -187,7 +187,6 @@ namespace BelveNex.AMTA.Managers
                         // Caches the folder list and task list.
                         ArrayList folderList = response.Folders;
                         ArrayList taskList = response.Tasks;
-                        string folderID = response.FolderID;
 
                         // The cache is rebuilt inside the lock so that readers elsewhere never see
                         // a half-filled list. The list holds one folder at a time, so the contents
@@ -253,7 +252,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetFolderContentsResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetFolderContentsResponseAsync"), true);
             }
         }
 
@@ -263,7 +262,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetFolderStructureResponseAsync(GetFolderStructureResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             // Receives the response asynchronously from a call to "GetFolderStructureAsync".
             try
@@ -274,7 +273,7 @@ namespace BelveNex.AMTA.Managers
                 if (AuthenticatedHosts.ContainsKey(response.Token))
                 {
                     connection = Connections[AuthenticatedHosts[response.Token]];
-                    sourceInfo = connection.HostName;
+                    hostName = connection.HostName;
                 }
 
                 // Determines if the response is valid.
@@ -297,7 +296,7 @@ namespace BelveNex.AMTA.Managers
                         List<FolderConstruct> folderArray = new List<FolderConstruct>(
                                             new FolderConstruct[] { new FolderConstruct() {
                                                 ID = connectionID,
-                                                Name = connection.IsLocal ? R.LocalTasksHeader : sourceInfo,
+                                                Name = connection.IsLocal ? R.LocalTasksHeader : hostName,
                                                 ParentID = "{99999999-9999-9999-9999-999999999999}"
                                             }});
 
@@ -343,7 +342,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetFolderStructureResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetFolderStructureResponseAsync"), true);
             }
         }
 
@@ -353,7 +352,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetHolidayFileResponseAsync(GetHolidayFileResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             // Receives the response asynchronously from a call to "GetHolidayFileAsync".
             try
@@ -361,7 +360,7 @@ namespace BelveNex.AMTA.Managers
                 // Gets the host name of the sender.
                 if (AuthenticatedHosts.ContainsKey(response.Token))
                 {
-                    sourceInfo = Connections[AuthenticatedHosts[response.Token]].HostName;
+                    hostName = Connections[AuthenticatedHosts[response.Token]].HostName;
                 }
 
                 // Determines if the response is valid.
@@ -386,7 +385,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetHolidayFileResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetHolidayFileResponseAsync"), true);
             }
         }
 
@@ -396,13 +395,13 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetMessagesResponseAsync(GetMessagesResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
             AMConnection connection = null;
 
             if (AuthenticatedHosts.ContainsKey(response.Token))
             {
                 connection = Connections[AuthenticatedHosts[response.Token]];
-                sourceInfo = connection.HostName;
+                hostName = connection.HostName;
             }
             else //case: user closes connection before this message returns
             {
@@ -461,7 +460,7 @@ namespace BelveNex.AMTA.Managers
                                     // The folder being shown is taken from the parent of the first
                                     // cached list entry, so ListContent is checked to be non-empty
                                     // and read under the lock.
-                                    List<TaskServiceObjectInformationConstruct> taskList = ListContent.Count == 0 ? new List<TaskServiceObjectInformationConstruct>() : GetFolderTasks(CurrentConnectionID, ((ObjectConstruct)ListContent[0]).ParentID, false);
+                                    List<TaskServiceObjectInformationConstruct> taskList = ListContent.Count == 0 ? new List<TaskServiceObjectInformationConstruct>() : GetFolderTasks(CurrentConnectionID, ListContent[0].ParentID, false);
                                     foreach (string finishedTaskID in finishedTaskIDs)
                                     {
                                         foreach (TaskServiceObjectInformationConstruct task in taskList)
@@ -499,7 +498,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetMessagesResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetMessagesResponseAsync"), true);
             }
             finally
             {
@@ -534,7 +533,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetTaskAndFolderNamesResponseAsync(GetTaskAndFolderNamesResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             // Receives the response asynchronously from a call to "GetTaskAndFolderNamesAsync".
             try
@@ -545,7 +544,7 @@ namespace BelveNex.AMTA.Managers
                 if (AuthenticatedHosts.ContainsKey(response.Token))
                 {
                     connection = Connections[AuthenticatedHosts[response.Token]];
-                    sourceInfo = connection.HostName;
+                    hostName = connection.HostName;
                 }
 
                 // Determines if the response is valid.
@@ -599,7 +598,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetTaskAndFolderNamesResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetTaskAndFolderNamesResponseAsync"), true);
             }
         }
 
@@ -609,7 +608,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetTaskProcessingStatisticsResponseAsync(GetTaskProcessingStatisticsResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             AMConnection connection = null;
 
@@ -618,7 +617,7 @@ namespace BelveNex.AMTA.Managers
             if (AuthenticatedHosts.ContainsKey(response.Token))
             {
                 connection = Connections[AuthenticatedHosts[response.Token]];
-                sourceInfo = connection.HostName;
+                hostName = connection.HostName;
             }
             else //case: user closes connection before this message returns
             {
@@ -649,7 +648,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetTaskProcessingStatisticsResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetTaskProcessingStatisticsResponseAsync"), true);
             }
             finally
             {
@@ -665,7 +664,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetTaskResponseAsync(TaskResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             // Receives the response asynchronously from a call to "GetTaskAsync".
             try
@@ -673,7 +672,7 @@ namespace BelveNex.AMTA.Managers
                 // Gets the host name of the sender.
                 if (AuthenticatedHosts.ContainsKey(response.Token))
                 {
-                    sourceInfo = Connections[AuthenticatedHosts[response.Token]].HostName;
+                    hostName = Connections[AuthenticatedHosts[response.Token]].HostName;
                 }
 
                 // Determines if the response is valid.
@@ -697,7 +696,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetTaskResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetTaskResponseAsync"), true);
             }
         }
 
@@ -707,14 +706,14 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetTaskServiceInformationResponseAsync(GetTaskServiceInformationResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             AMConnection connection = null;
 
             if (AuthenticatedHosts.ContainsKey(response.Token))
             {
                 connection = Connections[AuthenticatedHosts[response.Token]];
-                sourceInfo = connection.HostName;
+                hostName = connection.HostName;
             }
             else //case: user closes connection before this message returns
             {
@@ -750,7 +749,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetTaskServiceInformationResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetTaskServiceInformationResponseAsync"), true);
             }
             finally
             {
@@ -766,7 +765,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void GetTaskStepsResponseAsync(GetTaskStepsResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             // Receives the response asynchronously from a call to "GetTaskStepsAsync".
             try
@@ -777,7 +776,7 @@ namespace BelveNex.AMTA.Managers
                 if (AuthenticatedHosts.ContainsKey(response.Token))
                 {
                     connection = Connections[AuthenticatedHosts[response.Token]];
-                    sourceInfo = connection.HostName;
+                    hostName = connection.HostName;
                 }
 
                 // Determines if the response is valid.
@@ -804,7 +803,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "GetTaskStepsResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "GetTaskStepsResponseAsync"), true);
             }
         }
 
@@ -813,7 +812,7 @@ namespace BelveNex.AMTA.Managers
         /// </summary>
         public void HandleChannelDisconnection(string proxyConnectionID)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
             try
             {
                 // The lock on Connections keeps this check and the close as one step. Without it,
@@ -837,7 +836,7 @@ namespace BelveNex.AMTA.Managers
                 // Reports the exception to the server and shows a non-modal message box if the exception policy requires notification.
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "HandleChannelDisconnection"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "HandleChannelDisconnection"), true);
             }
         }
 
@@ -848,11 +847,11 @@ namespace BelveNex.AMTA.Managers
         /// <param name="proxyConnectionID">The ID of the proxy that is affected by the exception.</param>
         public void HandleProxyException(string proxyConnectionID, Exception exception)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             if (Connections.ContainsKey(proxyConnectionID))
             {
-                sourceInfo = Connections[proxyConnectionID].HostName;
+                hostName = Connections[proxyConnectionID].HostName;
             }
             
             // A proxy fault on the connection currently shown ends any pending change of the
@@ -868,12 +867,12 @@ namespace BelveNex.AMTA.Managers
             // Timeouts get their own message, and every other exception gets the generic one.
             if (exception is TimeoutException)
             {
-                RaiseShowOutputMessage(sourceInfo, R.ProxyExceptionTimeout, true);
+                RaiseShowOutputMessage(hostName, R.ProxyExceptionTimeout, true);
             }
             else
             {
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "HandleProxyException"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "HandleProxyException"), true);
             }
         }
         
@@ -883,7 +882,7 @@ namespace BelveNex.AMTA.Managers
         /// <param name="response">The response object containing the response from the server.</param>
         public void ImportTasksResponseAsync(ImportTasksResponseMessage response)
         {
-            string sourceInfo = string.Empty;
+            string hostName = string.Empty;
 
             // Receives the response asynchronously from a call to "ImportTasksAsync".
             try
@@ -891,7 +890,7 @@ namespace BelveNex.AMTA.Managers
                 // Gets the host name of the sender.
                 if (AuthenticatedHosts.ContainsKey(response.Token))
                 {
-                    sourceInfo = Connections[AuthenticatedHosts[response.Token]].HostName;
+                    hostName = Connections[AuthenticatedHosts[response.Token]].HostName;
                 }
 
                 // Determines if the response is valid.
@@ -946,7 +945,7 @@ namespace BelveNex.AMTA.Managers
                 ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ex);
 
                 // Asks the GUI to output an error message.
-                RaiseShowOutputMessage(sourceInfo, string.Format(R.ExceptionStringFormat, "ImportTasksResponseAsync"), true);
+                RaiseShowOutputMessage(hostName, string.Format(R.ExceptionStringFormat, "ImportTasksResponseAsync"), true);
             }
         }
 

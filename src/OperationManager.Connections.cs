@@ -222,9 +222,7 @@ namespace BelveNex.AMTA.Managers
         {
             if (AuthenticatedHosts.ContainsValue(connectionID))
             {
-                var connection = Connections[connectionID];
-
-                return GetTaskServicePreferences(connection);
+                return GetTaskServicePreferences(Connections[connectionID]);
             }
             return null;
         }
@@ -724,7 +722,7 @@ namespace BelveNex.AMTA.Managers
             // writes never interleave.
             lock (this)
             {
-                var theFile = string.Empty;
+                var taskFilePath = string.Empty;
                 var tempPath = string.Empty;
                 var paramsFileName = string.Empty;
                 var instanceGUID = string.Empty;
@@ -749,25 +747,25 @@ namespace BelveNex.AMTA.Managers
                     instanceGUID = taskSubPath;
 
                     if (!string.IsNullOrEmpty(taskFileName))
-                        theFile = System.IO.Path.Combine(tempPath, taskFileName);
+                        taskFilePath = System.IO.Path.Combine(tempPath, taskFileName);
                     else
-                        theFile = System.IO.Path.Combine(tempPath, taskID + ".aml");
+                        taskFilePath = System.IO.Path.Combine(tempPath, taskID + ".aml");
 
                     // remove an existing file of the same name
-                    if (System.IO.File.Exists(theFile))
-                        System.IO.File.Delete(theFile);
+                    if (System.IO.File.Exists(taskFilePath))
+                        System.IO.File.Delete(taskFilePath);
 
-                    System.IO.File.WriteAllText(theFile, aml);
+                    System.IO.File.WriteAllText(taskFilePath, aml);
                 }
                 else
                 {
                     // With no task name, the given file path is opened directly. tempPath stays
                     // empty, so params.txt is written relative to the current directory.
-                    theFile = taskFileName;
+                    taskFilePath = taskFileName;
                 }
 
                 var arguments = new StringBuilder();
-                arguments.AppendLine(theFile);
+                arguments.AppendLine(taskFilePath);
                 arguments.AppendLine("/cm");
 
                 if (!string.IsNullOrEmpty(taskName))
@@ -815,8 +813,8 @@ namespace BelveNex.AMTA.Managers
                 arguments.AppendFormat("/paramsfilename \"{0}\"", paramsFileName);
 
                 #region Find the App Path for launching the Task Builder
-                var epAppPath = AMSUtilities.InfoManager.GetExePath();
-                var fullTaskBuilderEXE = System.IO.Path.Combine(epAppPath, "AMTB.exe");
+                var exePath = AMSUtilities.InfoManager.GetExePath();
+                var fullTaskBuilderEXE = System.IO.Path.Combine(exePath, "AMTB.exe");
                 #endregion
 
                 var processInfo = new ProcessStartInfo()
@@ -826,26 +824,26 @@ namespace BelveNex.AMTA.Managers
                     UseShellExecute = true,
                 };
 
-                var theProcess = new System.Diagnostics.Process()
+                var taskBuilderProcess = new System.Diagnostics.Process()
                 {
                     StartInfo = processInfo,
                 };
-                theProcess.EnableRaisingEvents = true;
+                taskBuilderProcess.EnableRaisingEvents = true;
                 // EnableRaisingEvents must be set before Start so that Exited fires and the
                 // process ID is removed from the tracked list.
-                theProcess.Exited += theProcess_Exited;
-                theProcess.Start();
+                taskBuilderProcess.Exited += TaskBuilderProcess_Exited;
+                taskBuilderProcess.Start();
                 // This blocks until the editor has an idle message loop. It throws if the process
                 // has no GUI.
-                theProcess.WaitForInputIdle();
+                taskBuilderProcess.WaitForInputIdle();
 
-                processID = theProcess.Id;
-                m_TaskBuilderProcessIDs.Add(theProcess.Id);
+                processID = taskBuilderProcess.Id;
+                m_TaskBuilderProcessIDs.Add(taskBuilderProcess.Id);
             }
             return processID;
         }
 
-        private void theProcess_Exited(object sender, EventArgs e)
+        private void TaskBuilderProcess_Exited(object sender, EventArgs e)
         {
             var process = sender as System.Diagnostics.Process;
             if (null != process)
@@ -1022,15 +1020,15 @@ namespace BelveNex.AMTA.Managers
             m_UIClosing = true;
             SaveDesktopUserPreferencesInternal();
 
-            var lastAuthenticatedHosts = new List<string>();
+            var connectionIDs = new List<string>();
             // The keys are copied because CloseConnections removes entries from Connections while
             // it loops.
-            foreach (var machineID in Connections.Keys)
+            foreach (var connectionID in Connections.Keys)
             {
-                lastAuthenticatedHosts.Add(machineID);
+                connectionIDs.Add(connectionID);
             }
 
-            CloseConnections(lastAuthenticatedHosts);
+            CloseConnections(connectionIDs);
         }
 
         public void UpdateCurrentConnectionPort(int port)

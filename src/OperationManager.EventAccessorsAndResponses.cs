@@ -564,9 +564,9 @@ namespace BelveNex.AMTA.Managers
                     }
                 }
             }
-            catch (System.IO.IOException dioex)
+            catch (System.IO.IOException ioException)
             {
-                ExceptionManager.HandleServerException("BelveNex Task Administrator 10", dioex);
+                ExceptionManager.HandleServerException("BelveNex Task Administrator 10", ioException);
                 RaiseShowOutputMessage(hostName, string.Format(R.BackupBadPath, m_BackupBase64String), true);
             }
             catch (Exception ex)

@@ -297,8 +297,7 @@ namespace BelveNex.AMTA.Managers
             containerMessage.MaxRecords = maxRecords;
             containerMessage.SortDateAscending = sortDateAscending;
 
-            GetTaskHistoryEventsResponseMessage responseMessage = connection.Proxy.GetTaskHistoryEvents(containerMessage);
-            return responseMessage;
+            return connection.Proxy.GetTaskHistoryEvents(containerMessage);
 
         }
 

@@ -72,7 +72,7 @@ namespace BelveNex.AMTA.Managers
         /// </summary>
         public bool RenameConstructAsync(String computerID, ConstructType constructType, String constructID, String newName, bool isListView, string taskPassword)
         {
-            var value = false;
+            var renameRequested = false;
             if (Connections.ContainsKey(computerID) && AuthenticatedHosts.ContainsValue(computerID))
             {
                 // Clears m_NewFolderID at the start of every rename attempt on a known connection.
@@ -87,7 +87,7 @@ namespace BelveNex.AMTA.Managers
                         // rename request.
                         taskToRename.Name = newName;
                         RenameTaskAsync(connection, taskToRename, taskPassword);
-                        value = true;
+                        renameRequested = true;
                     }
                 }
                 else if (constructType == ConstructType.Folder)
@@ -100,11 +100,11 @@ namespace BelveNex.AMTA.Managers
                         // started from the list view, empty for one started from the tree.
                         m_RenamedListFolderID = isListView ? constructID : string.Empty;
                         RenameFolderAsync(connection, folderToRename);
-                        value = true;
+                        renameRequested = true;
                     }
                 }
             }
-            return value;
+            return renameRequested;
         }
 
         public void StartRequestLogRecordsAsync(EventLogInfo eventLogRequestInfo)
@@ -192,7 +192,7 @@ namespace BelveNex.AMTA.Managers
                     request.BeginDate = eventLogRequestInfo.BeginDate;
                     request.EndDate = eventLogRequestInfo.EndDate;
                     request.LogType = eventLogRequestInfo.LogType;
-                    request.MaxRecords = (long)eventLogRequestInfo.MaxRecords;
+                    request.MaxRecords = eventLogRequestInfo.MaxRecords;
                     request.SortAscending = eventLogRequestInfo.SortAscending;
                     request.SortingField = eventLogRequestInfo.SortingField;
                     request.StatusCodeFilter = TaskServiceEventStatusCodeFilter_t.useAllMessages;
@@ -232,7 +232,7 @@ namespace BelveNex.AMTA.Managers
         {
             m_StopEventsRecordsFetch = false;
 
-            Task.Factory.StartNew(() => { HandleForcastingRunDates(scheduledRunDatesRequestInfo); });
+            Task.Factory.StartNew(() => { HandleForecastingRunDates(scheduledRunDatesRequestInfo); });
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace BelveNex.AMTA.Managers
         /// inside the try are reported to the user. The finished event is raised whether or not
         /// results were produced.
         /// </summary>
-        private void HandleForcastingRunDates(ScheduledRunDatesInfo scheduledRunDatesRequestInfo)
+        private void HandleForecastingRunDates(ScheduledRunDatesInfo scheduledRunDatesRequestInfo)
         {
             var connection = Connections[scheduledRunDatesRequestInfo.ComputerID];
             var hostName = connection.HostName;
@@ -285,8 +285,7 @@ namespace BelveNex.AMTA.Managers
 
                             triggerRuntimeLibray.SetActiveTriggerLicenseIds(scheduledRunDatesRequestInfo.ScheduleTriggerLicenseID);
 
-                            ScheduleInstanceChain scheduleChain = null;
-                            scheduleChain = (ScheduleInstanceChain)triggerRuntimeLibray.InstantiateChain("AMSCHEDULETRIGGER");
+                            ScheduleInstanceChain scheduleChain = (ScheduleInstanceChain)triggerRuntimeLibray.InstantiateChain("AMSCHEDULETRIGGER");
                             scheduleChain.Initialize();
                                 
                             scheduleChain.IsEnabled = true;
@@ -300,9 +299,7 @@ namespace BelveNex.AMTA.Managers
                             {
                                 var tempScheduleTriggerDictionary = new Dictionary<string, ScheduleTriggerConstruct>();
 
-                                var tempAllScheduleTriggersACList = scheduleChain.GetAllConstructs();
-                                
-                                foreach (ScheduleTriggerConstruct tempScheduleTriggerAC in tempAllScheduleTriggersACList)
+                                foreach (ScheduleTriggerConstruct tempScheduleTriggerAC in scheduleChain.GetAllConstructs())
                                 {
                                     // Duplicate trigger IDs are skipped, so the first construct
                                     // with a given ID is the one used to find the associated task.
@@ -330,14 +327,14 @@ namespace BelveNex.AMTA.Managers
                                         var tempDatesList = ((ArrayList)futureLaunchDatesAL[i]).Cast<DateTime>().ToList();
                                         foreach (var tempDate in tempDatesList)
                                         {
-                                            var operationResults = new BelveNex.Constructs.v10.TaskServiceOperationResultConstruct();
+                                            var operationResult = new BelveNex.Constructs.v10.TaskServiceOperationResultConstruct();
                                             // The result Name carries the task ID, not the trigger
                                             // ID. One result is added per launch date.
-                                            operationResults.Name = tempScheduleTriggerDictionary[tempScheduleTriggerID].AssociatedTaskID;
+                                            operationResult.Name = tempScheduleTriggerDictionary[tempScheduleTriggerID].AssociatedTaskID;
                                             // The date is sent as UTC text with hyphens in the
                                             // time part, for example 2000-01-31 13-05-00.
-                                            operationResults.Text = string.Format("{0:yyyy-MM-dd HH-mm-ss}", tempDate.ToUniversalTime());
-                                            operationResultsList.Add(operationResults);
+                                            operationResult.Text = string.Format("{0:yyyy-MM-dd HH-mm-ss}", tempDate.ToUniversalTime());
+                                            operationResultsList.Add(operationResult);
                                         }
 
                                         tempScheduleTriggerID = null;

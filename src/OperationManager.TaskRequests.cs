@@ -122,11 +122,11 @@ namespace BelveNex.AMTA.Managers
                 {
                     // Only the ID is filled in because the construct just names which task to
                     // fetch.
-                    ManagedTaskConstruct savedTaskOnServer = new ManagedTaskConstruct {ID = taskID};
+                    ManagedTaskConstruct taskToFetch = new ManagedTaskConstruct {ID = taskID};
                     TaskRequestMessage getTaskRequestMessage = new TaskRequestMessage()
                     {
                         Token = connection.Token,
-                        Task = savedTaskOnServer,
+                        Task = taskToFetch,
                         Password = taskPassword
                     };
 
@@ -463,8 +463,7 @@ namespace BelveNex.AMTA.Managers
         private string BinaryFileToBase64String(string Filename)
         {
             // The whole file is read into memory before encoding.
-            string base64String = Convert.ToBase64String(File.ReadAllBytes(Filename));
-            return base64String;
+            return Convert.ToBase64String(File.ReadAllBytes(Filename));
         }
 
         /// <summary>
@@ -503,12 +502,12 @@ namespace BelveNex.AMTA.Managers
                     // The file is first read as UTF-8. If it contains both "<STEPS>" and
                     // "</STEPS>", it is read again with the system default code page, and that
                     // second reading replaces the first.
-                    string fullPath = File.ReadAllText(filePaths[index], Encoding.UTF8);
-                    if (fullPath.IndexOf("<STEPS>")>-1 && fullPath.IndexOf("</STEPS>")>-1) fullPath = File.ReadAllText(filePaths[index], Encoding.Default);
+                    string fileText = File.ReadAllText(filePaths[index], Encoding.UTF8);
+                    if (fileText.IndexOf("<STEPS>")>-1 && fileText.IndexOf("</STEPS>")>-1) fileText = File.ReadAllText(filePaths[index], Encoding.Default);
                     // UnicodeEncoding gives UTF-16 little-endian bytes. IsEncrypted and the export
                     // path decode with Encoding.Unicode, so they expect this same encoding.
                     UnicodeEncoding encoding = new UnicodeEncoding();
-                    string base64String = Convert.ToBase64String(encoding.GetBytes(fullPath));
+                    string base64String = Convert.ToBase64String(encoding.GetBytes(fileText));
                     FileInfo fi = new FileInfo(filePaths[index]);
                     // The task name is the file name without its last extension. For example,
                     // "Backup.v2.aml" becomes "Backup.v2", and "Backup" (no period) stays

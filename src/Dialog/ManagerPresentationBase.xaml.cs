@@ -18,11 +18,11 @@ namespace BelveNex.AMTA.Managers.Dialog
 
         static ManagerPresentationBase()
         {
-            FrameworkPropertyMetadata stDescriptionProperty = new FrameworkPropertyMetadata();
+            FrameworkPropertyMetadata parentWindowMetadata = new FrameworkPropertyMetadata();
             ParentWindowProperty = DependencyProperty.Register("ParentWindow",
                           typeof(Window),
                           typeof(ManagerPresentationBase),
-                          stDescriptionProperty);
+                          parentWindowMetadata);
         }
     }
 }
