@@ -747,10 +747,11 @@ namespace BelveNex.AMTA.Managers
                                 {
                                     string fullPath = String.Format("{0}\\{1}.aml", directoryPath, 
                                         perTaskResult.Name);
+                                    bool fileExists = File.Exists(fullPath);
 
                                     // The user is asked only when the target file exists and no
                                     // earlier answer was set to apply to the remaining tasks.
-                                    if(File.Exists(fullPath) && !applyToRemaining)
+                                    if(fileExists && !applyToRemaining)
                                     {
                                         TaskConflictPanel panel = new TaskConflictPanel(
                                             String.Format("{0}.aml", perTaskResult.Name), 
@@ -775,7 +776,7 @@ namespace BelveNex.AMTA.Managers
                                         resolutionType = panel.ResolutionType;
                                     }
 
-                                    switch (File.Exists(fullPath) ? resolutionType : default(ConflictResolutionType))
+                                    switch (fileExists ? resolutionType : default(ConflictResolutionType))
                                     {
                                         case ConflictResolutionType.Cancel:
                                             return; //Don't do anything when the Cancel button is pressed.
